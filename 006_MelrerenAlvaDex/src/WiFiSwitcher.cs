@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.NetworkInformation;
+using NativeWifi;
+
+namespace Melreren.AlvaDex
+{
+    public static class WiFiSwitcher
+    {
+        static bool WifiBroken = false;
+        static int eventID = -1;
+
+        public enum Switching
+        {
+            Connect,
+            Disconnect
+        }
+
+        public static IList<string> GetWlanInterfaceNames()
+        {
+            IList<string> result = new List<string>();
+            foreach (WlanClient.WlanInterface wlanInterface in getWifiInterfaces())
+            {
+                result.Add(wlanInterface.InterfaceDescription);
+            }
+            return result;
+        }
+
+        static void WaitForExistingOperationToFinish()
+        {
+            while (eventID != -1)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+
+        static public void SwitchWiFi(int eventId, bool isLanUp)
+        {
+            WaitForExistingOperationToFinish();
+            eventID = eventId;
+
+            Switching updown = isLanUp ? Switching.Disconnect : Switching.Connect;
+            try
+            {
+                string managedSsid = Configuration.OnlyConfiguration.WifiOption == WifiOptions.DisconnectAll ? Configuration.OnlyConfiguration.LastKnownSsid : Configuration.OnlyConfiguration.ManagedWifiSsid;
+                if (updown == Switching.Connect)
+                {
+                    if ((Configuration.OnlyConfiguration.WifiOption == WifiOptions.DisconnectAll || Configuration.OnlyConfiguration.WifiOption == WifiOptions.SSIDToManage) && !Utilities.IsEmpty(managedSsid))
+                    {
+                        foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces())
+                        {
+                            var wlaniface = wlanIface.GetAvailableNetworkList(0);
+                            if (wlaniface != null)
+                            {
+                                foreach (NativeWifi.Wlan.WlanAvailableNetwork network in wlaniface)
+                                {
+                                    string ssid = network.dot11Ssid.ToSsidString();
+                                    if (ssid == managedSsid)
+                                    {
+                                        if ((network.flags & NativeWifi.Wlan.WlanAvailableNetworkFlags.Connected) != 0)
+                                        {
+                                            break;
+                                        }
+                                        else
+                                        {
+                                            try
+                                            {
+                                                wlanIface.Connect(NativeWifi.Wlan.WlanConnectionMode.Profile, NativeWifi.Wlan.Dot11BssType.Any, managedSsid);
+                                                Configuration.OnlyConfiguration.LastKnownSsid = ssid;
+                                                break;
+                                            }
+                                            catch (Exception)
+                                            {
+                                                break;
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    bool isDisconnectAll = (Configuration.OnlyConfiguration.WifiOption == WifiOptions.DisconnectAll);
+                    if (isDisconnectAll || (Configuration.OnlyConfiguration.WifiOption == WifiOptions.SSIDToManage && !Utilities.IsEmpty(Configuration.OnlyConfiguration.ManagedWifiSsid)))
+                    {
+                        foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces())
+                        {
+                            var wlaniface = wlanIface.GetAvailableNetworkList(0);
+                            if (wlaniface != null)
+                            {
+                                foreach (NativeWifi.Wlan.WlanAvailableNetwork network in wlaniface)
+                                {
+                                    string ssid = network.dot11Ssid.ToSsidString();
+                                    if (isDisconnectAll || ssid == managedSsid)
+                                    {
+                                        if ((network.flags & NativeWifi.Wlan.WlanAvailableNetworkFlags.Connected) == NativeWifi.Wlan.WlanAvailableNetworkFlags.Connected)
+                                        {
+                                            wlanIface.Disconnect();
+                                            Configuration.OnlyConfiguration.LastKnownSsid = network.profileName;
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                try
+                {
+                    Configuration.OnlyConfiguration.LastLanStatus = IsLanUp();
+                }
+                catch (Exception)
+                {
+                }
+
+                eventID = -1;
+            }
+        }
+
+        public static bool IsLanUp()
+        {
+            IDictionary<string, PSConnection> connections = PSConnection.GetConnections();
+
+            bool result = false;
+            foreach (KeyValuePair<string, PSConnection> pair in connections)
+            {
+                PSConnection connection = pair.Value;
+                if (((object)connection.NetworkInterfaceType).ToString() == "Ethernet" && ((object)connection.OperationalStatus).ToString() == "Up" && !Utilities.IsEmpty(connection.DnsSuffix.Trim()) && !IsConnectionExcluded(connection))
+                {
+                    result = true;
+                    break;
+                }
+            }
+            return result;
+        }
+
+        public static bool IsConnectionExcluded(PSConnection connection)
+        {
+            bool result = true;
+            try
+            {
+                result = AdapterIsExcluded(Configuration.OnlyConfiguration.EthernetExclusionsByDescription, connection);
+            }
+            catch (Exception)
+            {
+                result = true;
+            }
+            return result;
+        }
+
+        public static bool AdapterIsExcluded(IList<CustomSetting> exclusionList, PSConnection connection)
+        {
+            string description = "";
+            bool result = false;
+            try { description = connection.AdapterDescription.Trim(); }
+            catch (Exception) { }
+            foreach (CustomSetting ex in exclusionList)
+            {
+                if (description.Contains(ex.Description))
+                {
+                    result = true;
+                    break;
+                }
+            }
+            return result;
+        }
+
+        public static string ToSsidString(this NativeWifi.Wlan.Dot11Ssid ssid)
+        {
+            string result = string.Empty;
+            for (int i = 0; i < (int)ssid.SSIDLength; i++)
+            {
+                result = result  + (char)ssid.SSID[i];
+            }
+            return result;
+        }
+
+        public static string GetCurrentlyConnectedWifi()
+        {
+            String ssid = null;
+            try
+            {
+                foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces())
+                {
+                    var wlaniface = wlanIface.GetAvailableNetworkList(0);
+                    if (wlaniface != null)
+                    {
+                        foreach (NativeWifi.Wlan.WlanAvailableNetwork network in wlaniface)
+                        {
+                            try
+                            {
+                                if ((network.flags & NativeWifi.Wlan.WlanAvailableNetworkFlags.Connected) == NativeWifi.Wlan.WlanAvailableNetworkFlags.Connected)
+                                {
+                                    ssid = network.dot11Ssid.ToSsidString();
+                                    break;
+                                }
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return ssid;
+        }
+
+        static IEnumerable<WlanClient.WlanInterface> getWifiInterfaces()
+        {
+            IEnumerable<WlanClient.WlanInterface> result = null;
+            if (!WifiBroken) { result = Configuration.WifiClient.Interfaces; };
+            if (result == null)
+            {
+                WifiBroken = true;
+                Utilities.LogInformation("Wifi interfaces not found. WlanSvc is probably not running.");
+                result = new List<WlanClient.WlanInterface>();
+            }
+            return result;
+        }
+    }
+}
