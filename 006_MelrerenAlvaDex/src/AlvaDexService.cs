@@ -5,6 +5,7 @@ using System.ServiceProcess;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using System.ServiceModel;
+using CommonFunctions;
 
 
 namespace Melreren.AlvaDex
@@ -32,7 +33,7 @@ namespace Melreren.AlvaDex
 
             if (!Constants.LiteMode)
             {
-                Configuration.LoadCorporateConfiguration(whileStarting: true);
+                Configuration.LoadCorporateConfiguration(atStartUp: true);
 
                 // An empty expiry string with at most one corporate profile starts a 60-day trial
                 // from today and stores it. With more than one profile, an empty string counts as
@@ -63,13 +64,13 @@ namespace Melreren.AlvaDex
                 if (Configuration.OnlyConfiguration.CheckNetworkInterfaces())
                 {
                     // Save the wifi interface details such that the UI can pick them up and display correctly
-                    Configuration.SaveConfigurationToRegistry(leaveCurrentInterfacesIntact: true);
+                    RegistryConfigurationData.WriteMetadataToRegistry(null, Configuration.OnlyConfiguration.SaveWiFiSettingsToMetadata());
                 }
                 Configuration.OnlyConfiguration.FirstCheck = true;
-                if (Configuration.OnlyConfiguration.WifiOption != WifiOptions.DoNotManageWifi)
+                if (Configuration.OnlyConfiguration.WifiOption != WifiOptions.NoManagedWifi)
                     CheckConnectionStatus(firstTime: true);
                 Configuration.OnlyConfiguration.LastKnownSsid = WiFiSwitcher.GetCurrentlyConnectedWifi();
-                Configuration.ProfileCheck(firstTime: true);
+                Configuration.ProfileCheck(forceActions: true);
             }
                         
             // After an expired trial no network or session events are subscribed, but the WCF host
@@ -107,9 +108,9 @@ namespace Melreren.AlvaDex
 
         private void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
         {
-            if (Configuration.OnlyConfiguration.WifiOption != WifiOptions.DoNotManageWifi)
+            if (Configuration.OnlyConfiguration.WifiOption != WifiOptions.NoManagedWifi)
                 CheckConnectionStatus();
-            Configuration.ProfileCheck();
+            Configuration.ProfileCheck(false);
         }
 
         private static int eventId = 0;
@@ -193,7 +194,7 @@ namespace Melreren.AlvaDex
             }
 
 
-            Configuration.ProfileCheck(firstTime: true);
+            Configuration.ProfileCheck(forceActions: true);
         }
 
         internal static void LogOutUser()

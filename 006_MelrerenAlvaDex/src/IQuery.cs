@@ -38,6 +38,13 @@ namespace Melreren.AlvaDex
     }
 
     /// <summary>
+    /// Network status handed to IPSQUeryType and IPSQuery.
+    /// </summary>
+    internal interface INetworkStatus
+    {
+    }
+
+    /// <summary>
     /// IQuery defines operations available for the Query object.
     /// </summary>
     public interface IQuery

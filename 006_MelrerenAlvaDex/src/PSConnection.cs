@@ -97,7 +97,7 @@ namespace Melreren.AlvaDex
                     _NetConnection = (INetConnection)connection;
 
                     //Get the properties of the adapter. This will return the properties of every listed adapter on the host, which will be matched subsequently to the required adapter's properties.
-                    _NetConnectionProps = _NetSharingManager.get_NetConnectionProps(_NetConnection);
+                    _NetConnectionProps = _NetSharingManager[_NetConnection];
 
                     //Matching the properties of the adapters.
                     if (_NetConnectionProps.Guid == this.Id)
@@ -131,7 +131,7 @@ namespace Melreren.AlvaDex
                     _NetConnection = (INetConnection)connection;
 
                     //Get a handle on the properties of the adapter. This will return a handle for every listed adapter, which will later stand for the required adapter's handle.
-                    _NetConnectionProps = _NetSharingManager.get_NetConnectionProps(_NetConnection);
+                    _NetConnectionProps = _NetSharingManager[_NetConnection];
 
                     //Matching the properties of the adapters.
                     if (_NetConnectionProps.Guid == this.Id)

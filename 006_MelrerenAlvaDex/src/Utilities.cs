@@ -11,7 +11,6 @@ using System.Configuration.Install;      // Need to add System.Configuration.Ins
 using System.ComponentModel.Composition; // Need to add System.ComponentModel.Composition (+CP compatible)
 using System.ServiceModel.Configuration; // Need to add System.ServiceModel - WCF.
 using System.ServiceModel;
-using Melreren.AlvaDex.Faults;
 
 namespace Melreren.AlvaDex
 {

@@ -42,3 +42,33 @@ namespace NETCONLib
         INetConnectionProps this[[In] [MarshalAs(UnmanagedType.Interface)] INetConnection pNetConnection] { [DispId(8)] [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
 }
+
+namespace NETCONLib
+{
+    using System.Runtime.InteropServices;
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// One network connection; Connect and Disconnect are its first two slots.
+    /// </summary>
+    [ComImport]
+    [TypeIdentifier]
+    [Guid("C08956A1-1CD3-11D1-B1C5-00805FC1270E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface INetConnection
+    {
+        void Connect();
+        void Disconnect();
+    }
+
+    /// <summary>
+    /// Properties of one connection; only the adapter GUID is read.
+    /// </summary>
+    [ComImport]
+    [TypeIdentifier]
+    [Guid("F4277C95-CE5B-463D-8167-5662D9BCAA72")]
+    public interface INetConnectionProps
+    {
+        string Guid { [DispId(1)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+}
