@@ -722,9 +722,9 @@ namespace Melreren.AlvaDex
 
             PsMetadata applicationMetadata = settings.CollectionToPsMetadata(
                 Settings.Collection.ApplicationSettings, false);
-            applicationMetadata["Expiry"] = ExpiryDateString;
             if (applicationMetadata != null)
             {
+                applicationMetadata["Expiry"] = ExpiryDateString;
                 // In Lite mode application settings go under the user's SID. Otherwise they go to
                 // the machine-wide location.
                 var sid = Constants.LiteMode ? UserSid : null;
@@ -980,8 +980,8 @@ namespace Melreren.AlvaDex
         private void Initialize()
         {
             Configuration.WifiClient = new WlanClient();
-            actionFactories = new Dictionary<string, IActionFactory>();
-            queryFactories = new Dictionary<string, IQueryFactory>();
+            actionFactories = new Dictionary<string, IActionFactory>(StringComparer.OrdinalIgnoreCase);
+            queryFactories = new Dictionary<string, IQueryFactory>(StringComparer.OrdinalIgnoreCase);
             CorporateProfiles = new List<Profile>();
             UserProfiles = new List<Profile>();
             // Query factories are built in and registered directly. Action factories come from
@@ -1255,15 +1255,15 @@ namespace Melreren.AlvaDex
             PsMetadata a;
             foreach (Profile profile in CorporateProfiles)
             {
+                // One wrapper node per profile, named after the profile ID, holds all of that
+                // profile's user actions.
+                a = new PsMetadata(profile.ID, null);
                 foreach (PsAction action in profile.GetUserActions())
                 {
-                    // Each user action gets its own wrapper node named after the profile ID. A
-                    // profile with two user actions therefore gives two sibling nodes with the
-                    // same name.
-                    a = new PsMetadata(profile.ID, null);
                     a.AddChild(action.ToMetadata(false));
-                    profileMetadata.AddChild(a);
                 }
+                if (a.GetChildren().Count > 0)
+                    profileMetadata.AddChild(a);
             }
 
 

@@ -160,11 +160,11 @@ namespace Melreren.AlvaDex
 
                     // Children are told apart only by name prefix; nodes with neither prefix are
                     // ignored.
-                    if (item.Key.StartsWith("ACTION."))
+                    if (item.Key.StartsWith("ACTION.", StringComparison.OrdinalIgnoreCase))
                     {
                         AddActionFromMetadata(nodeName, nodeMetadata);
                     }
-                    else if (item.Key.StartsWith("QUERY."))
+                    else if (item.Key.StartsWith("QUERY.", StringComparison.OrdinalIgnoreCase))
                     {
                         query = activeConfiguration.CreateQueryObject(item.Key, item.Value);
                         if (query != null)

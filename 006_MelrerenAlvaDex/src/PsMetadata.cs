@@ -22,7 +22,7 @@ namespace Melreren.AlvaDex
         {
             Name = _name;
             nameValuePairs = new Dictionary<string, string>();
-            children = new Dictionary<string, PsMetadata>();
+            children = new Dictionary<string, PsMetadata>(StringComparer.OrdinalIgnoreCase);
             HelpNameValuePairs = new Dictionary<string, string>();
             HelpString = _helpString;
         }
@@ -65,7 +65,7 @@ namespace Melreren.AlvaDex
 
         public void AddChild(PsMetadata childNode)
         {
-            // Children are keyed by name, so adding a second child with the same name replaces the
+            // Children are keyed by name without case (registry key names), so adding a second child with the same name replaces the
             // first.
             children[childNode.Name] = childNode;
         }

@@ -55,8 +55,8 @@ namespace Melreren.AlvaDex
                                                                                                          "Set to \"1\" for true or \"0\" for false."},
             {Constants.ApplicationSettingsKeyName + "|" + Constants.UserExplanationTextName,            "This provides an explanation of the user profiles collection"},
             {Constants.ApplicationSettingsKeyName + "|" + Constants.CorporateExplanationTextName,        "This provides an explanation of the corporate profiles collection"},
-            {Constants.ApplicationSettingsKeyName + "|" + Constants.UserLogoImageNameName,               "The name of the logo image file for the corporate profiles collection page. To be used, the images must be present in the executable directory."},
-            {Constants.ApplicationSettingsKeyName + "|" + Constants.CorporateLogoImageNameName,          "The name of the logo image file for the user profiles collection page. To be used, the images must be present in the executable directory."},
+            {Constants.ApplicationSettingsKeyName + "|" + Constants.UserLogoImageNameName,               "The name of the logo image file for the user profiles collection page. To be used, the images must be present in the executable directory."},
+            {Constants.ApplicationSettingsKeyName + "|" + Constants.CorporateLogoImageNameName,          "The name of the logo image file for the corporate profiles collection page. To be used, the images must be present in the executable directory."},
             
         };
     }

@@ -350,7 +350,6 @@ namespace Melreren.AlvaDex
                     CheckLoggedInUser(userInfo);
                     result = Configuration.OnlyConfiguration.RunAction(actionInfo);
                 }
-                result = true;
             }
             catch (Exception ex)
             {
@@ -369,7 +368,6 @@ namespace Melreren.AlvaDex
                     CheckLoggedInUser(userInfo);
                     result = Configuration.OnlyConfiguration.RunActions(profileInfo);
                 }
-                result = true;
             }
             catch (Exception ex)
             {
