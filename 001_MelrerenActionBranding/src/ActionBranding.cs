@@ -160,7 +160,7 @@ namespace Melreren.ActionBranding
                                 // secure flag as they are.
                                 if (Utilities.IsEmpty(Screensaver))
                                 {
-                                    regKeyDesktop.DeleteValue(ActionBranding.ScreensaverKey);
+                                    regKeyDesktop.DeleteValue(ActionBranding.ScreensaverKey, false);
                                 }
                                 else
                                 {

@@ -11,22 +11,22 @@ namespace Melreren.ActionMapDrives
     /// </summary>
     public class ActionMapDrives : PsAction
     {
-        const int RESOURCETYPE_DISK = 1;
-        const int CONNECT_INTERACTIVE = 8;
-        const int CONNECT_PROMPT = 16;
-        const int CONNECT_UPDATE_PROFILE = 1;
-        const int CONNECT_REDIRECT = 128;
-        const int CONNECT_COMMANDLINE = 2048;
-        const int CONNECT_CMD_SAVECRED = 4096;
+        internal const int RESOURCETYPE_DISK = 1;
+        internal const int CONNECT_INTERACTIVE = 8;
+        internal const int CONNECT_PROMPT = 16;
+        internal const int CONNECT_UPDATE_PROFILE = 1;
+        internal const int CONNECT_REDIRECT = 128;
+        internal const int CONNECT_COMMANDLINE = 2048;
+        internal const int CONNECT_CMD_SAVECRED = 4096;
 
         /// <summary>
         /// With no CharSet given, strings marshal as ANSI, which matches the A entry points.
         /// </summary>
         [DllImport("mpr.dll", EntryPoint = "WNetAddConnection2A")]
-        private static extern int WNetAddConnection2A(ref structNetResource pstNetRes, string psPassword, string psUsername, int piFlags);
+        internal static extern int WNetAddConnection2A(ref structNetResource pstNetRes, string psPassword, string psUsername, int piFlags);
 
         [DllImport("mpr.dll", EntryPoint = "WNetCancelConnection2A")]
-        private static extern int WNetCancelConnection2A(string psName, int piFlags, int pfForce);
+        internal static extern int WNetCancelConnection2A(string psName, int piFlags, int pfForce);
 
         [DllImport("mpr.dll", EntryPoint = "WNetConnectionDialog")]
         private static extern int WNetConnectionDialog(int phWnd, int piType);
@@ -41,7 +41,7 @@ namespace Melreren.ActionMapDrives
         /// Field order follows the Win32 NETRESOURCE layout. C# structs marshal sequentially, so
         /// reordering the fields changes what the native call receives.
         /// </summary>
-        private struct structNetResource
+        internal struct structNetResource
         {
             public int iScope;
             public int iType;
