@@ -1,4 +1,4 @@
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Melreren.AlvaDex;
 using Melreren.WPF.Controls.ProfileTreeControl;
 using System;
@@ -111,10 +111,10 @@ namespace Melreren.WPF.Controls
         /// Returns each factory's own button instance and overwrites its Tag and Header, so every
         /// call hands back the same objects.
         /// </summary>
-        public static IEnumerable<Microsoft.Windows.Controls.Ribbon.RibbonMenuItem> GetAddActionButtons()
+        public static IEnumerable<System.Windows.Controls.Ribbon.RibbonMenuItem> GetAddActionButtons()
         {
-            IList<Microsoft.Windows.Controls.Ribbon.RibbonMenuItem> buttons = new List<Microsoft.Windows.Controls.Ribbon.RibbonMenuItem>();
-            Microsoft.Windows.Controls.Ribbon.RibbonMenuItem button;
+            IList<System.Windows.Controls.Ribbon.RibbonMenuItem> buttons = new List<System.Windows.Controls.Ribbon.RibbonMenuItem>();
+            System.Windows.Controls.Ribbon.RibbonMenuItem button;
             foreach(KeyValuePair<string,IActionUIFactory> kvp in instance.Factories)
             {
                 button = kvp.Value.AddActionButton;

@@ -1,6 +1,6 @@
 using System;
 
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Melreren.WPF.Controls.ProfileTreeControl;

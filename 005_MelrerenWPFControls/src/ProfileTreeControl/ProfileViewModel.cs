@@ -9,7 +9,6 @@ using System.Windows.Media;
 using Melreren.WPF.Controls.QueryControl;
 
 using Melreren.AlvaDex;
-using Melreren.WPF.Controls.Ribbon;
 
 namespace Melreren.WPF.Controls.ProfileTreeControl {
     /// <summary>

@@ -17,7 +17,7 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         /// must use this spelling.
         /// </summary>
         public static readonly DependencyProperty NoManagedWifiProperty =
-            DependencyProperty.Register("NoMangedWiFi", typeof(bool), typeof(WifiViewModel));
+            DependencyProperty.Register(nameof(NoManagedWifi), typeof(bool), typeof(WifiViewModel));
 
 
         public static readonly DependencyProperty DisableWifiProperty =
@@ -48,9 +48,9 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         private void SetWifiProperties(WifiOptions mode)
         {
             // Exactly one flag is true after this call, the one matching the given mode.
-            NoManagedWifi = (mode == WifiOptions.None);
-            DisableWifi = mode == WifiOptions.Disable;
-            DisconnectAll = mode == WifiOptions.Disconnect;
+            NoManagedWifi = (mode == WifiOptions.NoManagedWifi);
+            DisableWifi = mode == WifiOptions.DisableWifi;
+            DisconnectAll = mode == WifiOptions.DisconnectAll;
             SSIDToManage = mode == WifiOptions.SSIDToManage;
         }
 
@@ -101,13 +101,13 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         public WifiOptions GetWifiOption()
         {
             if (DisableWifi)
-                return WifiOptions.Disable;
+                return WifiOptions.DisableWifi;
             if (DisconnectAll)
-               return  WifiOptions.Disconnect;
+               return  WifiOptions.DisconnectAll;
             if (SSIDToManage)
                 return WifiOptions.SSIDToManage;
             else
-                return WifiOptions.None;
+                return WifiOptions.NoManagedWifi;
         }
     }
 }
