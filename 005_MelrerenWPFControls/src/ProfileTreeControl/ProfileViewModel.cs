@@ -159,7 +159,7 @@ namespace Melreren.WPF.Controls.ProfileTreeControl {
         /// </summary>
         public void SetCurrentProfile(bool isCurrent, bool enabled) {
             if (isCurrent) {
-                CurrentProfileImageSource = @"Images\CurrentProfile.png";
+                CurrentProfileImageSource = "/Melreren.WPF.Controls;component/Images/CurrentProfile.png";
                 BorderThickness = new Thickness(0);
                 Foreground = new SolidColorBrush(Colors.Green);
                 FontWeight = FontWeights.Bold;

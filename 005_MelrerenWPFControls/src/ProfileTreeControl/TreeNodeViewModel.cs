@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace Melreren.WPF.Controls.ProfileTreeControl
 {
@@ -85,7 +86,10 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         public static readonly DependencyProperty ExplanationTextProperty =
             DependencyProperty.Register(nameof(ExplanationText), typeof(string), typeof(ProfilesCollectionViewModel));
         public static readonly DependencyProperty LogoImageNameProperty =
-            DependencyProperty.Register(nameof(LogoImageName), typeof(string), typeof(ProfilesCollectionViewModel));
+            DependencyProperty.Register(nameof(LogoImageName), typeof(string), typeof(ProfilesCollectionViewModel),
+                new PropertyMetadata((d, e) => ((ProfilesCollectionViewModel)d).LogoImage = LoadLogo((string)e.NewValue)));
+        public static readonly DependencyProperty LogoImageProperty =
+            DependencyProperty.Register(nameof(LogoImage), typeof(ImageSource), typeof(ProfilesCollectionViewModel));
 
         public string ExplanationText { get { return (string)GetValue(ExplanationTextProperty); } set { SetValue(ExplanationTextProperty, value); } }
 
@@ -93,6 +97,11 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         /// The file name of the logo; the image must be in the executable directory.
         /// </summary>
         public string LogoImageName { get { return (string)GetValue(LogoImageNameProperty); } set { SetValue(LogoImageNameProperty, value); } }
+
+        /// <summary>
+        /// The logo that the tab body shows, loaded from LogoImageName; null when there is none.
+        /// </summary>
+        public ImageSource LogoImage { get { return (ImageSource)GetValue(LogoImageProperty); } set { SetValue(LogoImageProperty, value); } }
 
         public bool IsCorporate { get; private set; }
         public bool LiteMode { get; private set; }
@@ -118,9 +127,15 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         public void PickNewLogoFile()
         {
             if (!IsEnabled) return;
-            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Images|*.png;*.jpg;*.jpeg;*.gif;*.bmp" };
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Images|*.png;*.jpg;*.jpeg;*.gif;*.bmp", InitialDirectory = AppDomain.CurrentDomain.BaseDirectory };
             if (dialog.ShowDialog() == true)
                 LogoImageName = Path.GetFileName(dialog.FileName);
+        }
+
+        private static ImageSource LoadLogo(string fileName)
+        {
+            string path = string.IsNullOrEmpty(fileName) ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
+            return path != null && File.Exists(path) ? new BitmapImage(new Uri(path)) : null;
         }
     }
 

@@ -12,10 +12,6 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
     {
         public TabBodyWifiOptions UIControl;
 
-        /// <summary>
-        /// The registered name differs from the property name, so bindings by the registered name
-        /// must use this spelling.
-        /// </summary>
         public static readonly DependencyProperty NoManagedWifiProperty =
             DependencyProperty.Register(nameof(NoManagedWifi), typeof(bool), typeof(WifiViewModel));
 
@@ -37,7 +33,7 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         public WifiViewModel(WifiOptions mode, string ssid, bool enabled)
              : base(enabled)
         {
-            ImageSource = @"Images\Wifi_signal32.png";
+            ImageSource = "/Melreren.WPF.Controls;component/Images/Wifi_signal32.png";
             Name = "Managed WiFi";
             SSID = ssid;
             SetWifiProperties(mode);
@@ -96,7 +92,7 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
 
         /// <summary>
         /// Checks flags in a fixed order, Disable before Disconnect before SSIDToManage, so if
-        /// several are set the earliest wins; with none set the result is None.
+        /// several are set the earliest wins; with none set the result is NoManagedWifi.
         /// </summary>
         public WifiOptions GetWifiOption()
         {
