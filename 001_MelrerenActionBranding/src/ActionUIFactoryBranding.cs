@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Windows.Media.Imaging;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Melreren.AlvaDex;
 using Melreren.WPF.Controls;
 using Melreren.WPF.Controls.ProfileTreeControl;

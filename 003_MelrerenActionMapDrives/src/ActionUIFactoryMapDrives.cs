@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 using Melreren.AlvaDex;
 using Melreren.WPF.Controls;
 using Melreren.WPF.Controls.ProfileTreeControl;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 
 namespace Melreren.ActionMapDrives
 {

@@ -65,13 +65,13 @@ namespace Melreren.ActionSetPrinter
             get { return ActionSetPrinter.actionName; }
         }
 
-        public Microsoft.Windows.Controls.Ribbon.RibbonMenuItem AddActionButton
+        public System.Windows.Controls.Ribbon.RibbonMenuItem AddActionButton
         {
             get
             {
                 // A new instance is created per call, since a WPF element can have only one
                 // parent.
-                var menuItem = new AddActionButtonSetPrinter() as Microsoft.Windows.Controls.Ribbon.RibbonMenuItem;
+                var menuItem = new AddActionButtonSetPrinter() as System.Windows.Controls.Ribbon.RibbonMenuItem;
                 return menuItem;
             }
         }
