@@ -79,10 +79,10 @@ namespace Melreren.AlvaDexClient
                 //Function to get the message from wcf service.
                 Settings settings = onlyConfig._service.GetSettings(onlyConfig.UserInfo);
                 // WiFiInfo is always replaced with a fresh object that defaults to
-                // ManageAllWfsNetworks, so a null settings reply or an unparsable WifiOption still
+                // NoManagedWifi, so a null settings reply or an unparsable WifiOption still
                 // leaves a usable WiFi node for GetProfilesFromService.
                 onlyConfig.WiFiInfo = new WiFiInfo();
-                onlyConfig.WiFiInfo.WifiOption = WifiOptions.ManageAllWfsNetworks;
+                onlyConfig.WiFiInfo.WifiOption = WifiOptions.NoManagedWifi;
                 if (settings == null)
                 {
                     // With no settings, only the ssid field is cleared; WiFiInfo.Ssid and every
@@ -91,21 +91,21 @@ namespace Melreren.AlvaDexClient
                 }
                 else
                 {
-                    var wsi = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.WiFiInfo);
+                    var wsi = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.WiFiSettings);
                     // Indexing the dictionary directly throws if the key is absent, which aborts
                     // the whole read and makes this method return false.
                     string sWifiOption = wsi["WifiOption"];
                     int iWifiOption;
                     // The stored option is taken only when it is a number that names a defined
                     // WifiOptions member; "abc" or an undefined value keeps the
-                    // ManageAllWfsNetworks default.
+                    // NoManagedWifi default.
                     if (Int32.TryParse(sWifiOption, out iWifiOption) &&
                        Enum.IsDefined(typeof (WifiOptions), iWifiOption))
                     {
                         onlyConfig.WiFiInfo.WifiOption = (WifiOptions) iWifiOption;
                     }
                     onlyConfig.WiFiInfo.Ssid = wsi["ManagedSsid"];
-                    var localSettings = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.DefaultSettings);
+                    var localSettings = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.ApplicationSettings);
                     string ethernetExclusions =
                         Utilities.GetStringOrDefault(localSettings, "EthernetExclusionsByDescription", null);
                     EthernetExclusionsByDescription = CustomSetting.ListFromString(ethernetExclusions);
@@ -124,7 +124,7 @@ namespace Melreren.AlvaDexClient
                 // Private settings are fetched even when the shared settings came back null, so
                 // the last export path is still restored in that case.
                 Settings localPrivateSettings = onlyConfig._service.GetLocalSettings(onlyConfig.UserInfo);
-                var privateSettings = localPrivateSettings.GetDictionary(Melreren.AlvaDex.Settings.Collection.PrivateSettings);
+                var privateSettings = localPrivateSettings.GetDictionary(Melreren.AlvaDex.Settings.Collection.LocalSettings);
                 string lastExportPath;
                 // LastExportPath is only overwritten when the key exists, so an earlier value
                 // survives a reply that lacks it.
@@ -821,7 +821,7 @@ namespace Melreren.AlvaDexClient
             {
                 q["WifiOption"] = ((int)(WiFiInfo.WifiOption)).ToString();
                 q["ManagedSsid"] = WiFiInfo.Ssid;
-                result.AddDictionary(q, Settings.Collection.WiFiInfo);
+                result.AddDictionary(q, Settings.Collection.WiFiSettings);
             }
             q = new Dictionary<string, string>();
             q["EthernetExclusionsByDescription"] = CustomSetting.ListToString(EthernetExclusionsByDescription);
@@ -837,7 +837,7 @@ namespace Melreren.AlvaDexClient
                 q["CorporateLogoImageName"] = CorporateRoot.LogoImageName;
             }
             q["UserLogoImageName"] = UserRoot.LogoImageName;
-            result.AddDictionary(q, Settings.Collection.DefaultSettings);
+            result.AddDictionary(q, Settings.Collection.ApplicationSettings);
             
             return result;
         }
