@@ -64,16 +64,13 @@ namespace Melreren.AlvaDexClient
 
         private void ShowNode(TreeNodeViewModel node, ProfileViewModel profile)
         {
+            ClearTabs();
             selectedNode = node;
             selectedProfile = profile;
             mbAddAction.IsEnabled = profile != null;
             if (profile != null)
                 profile.EnableDisableAddActionButtonsFor(mbAddAction.Items);
 
-            // A tab body can have one parent only, so the old tabs let go of theirs first.
-            foreach (TabItem item in tcTabBodies.Items)
-                item.Content = null;
-            tcTabBodies.Items.Clear();
             Tuple<int, System.Collections.Generic.IList<TabBodyControl>> tabs = node.GetTabBodies();
             foreach (TabBodyControl body in tabs.Item2)
             {
@@ -150,6 +147,9 @@ namespace Melreren.AlvaDexClient
             }
         }
 
+        /// <summary>
+        /// A tab body can have one parent only, so the old tabs let go of theirs before they go.
+        /// </summary>
         private void ClearTabs()
         {
             foreach (TabItem item in tcTabBodies.Items)

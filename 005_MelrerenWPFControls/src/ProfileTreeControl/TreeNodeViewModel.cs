@@ -103,19 +103,12 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         /// </summary>
         public ImageSource LogoImage { get { return (ImageSource)GetValue(LogoImageProperty); } set { SetValue(LogoImageProperty, value); } }
 
-        public bool IsCorporate { get; private set; }
-        public bool LiteMode { get; private set; }
-        public ObservableCollection<ProfileViewModel> Profiles { get; private set; }
-
         public ProfilesCollectionViewModel(string name, ObservableCollection<ProfileViewModel> profiles, bool isCorporate,
                                            bool designMode, bool liteMode, string explanationText, string logoImageName)
             : base(isCorporate == designMode)
         {
             Name = name;
-            Profiles = profiles;
             Children = profiles;
-            IsCorporate = isCorporate;
-            LiteMode = liteMode;
             ExplanationText = explanationText;
             LogoImageName = logoImageName;
             TabBody = new TabBodyProfilesCollection(this, designMode && IsEnabled);
