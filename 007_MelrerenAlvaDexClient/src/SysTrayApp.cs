@@ -34,18 +34,27 @@ namespace Melreren.AlvaDexClient
                 Visible = true
             };
             trayIcon.ContextMenuStrip.Opening += (s, e) => { BuildMenu(); e.Cancel = false; };
-            trayIcon.DoubleClick += (s, e) => MainWindowController.Launch();
+            trayIcon.DoubleClick += (s, e) => OpenMainWindow();
 
             heartbeat = new Timer { Interval = ClientConfig.HeartbeatInterval };
             heartbeat.Tick += (s, e) => Heartbeat();
             heartbeat.Start();
         }
 
+        /// <summary>
+        /// Opens the main window in design mode, or when the EnableShowDesigner policy allows it.
+        /// </summary>
+        private static void OpenMainWindow()
+        {
+            if (ClientConfig.DesignMode || ClientConfig.OnlyConfig.EnableShowDesigner)
+                MainWindowController.Launch();
+        }
+
         private void BuildMenu()
         {
             ToolStripItemCollection items = trayIcon.ContextMenuStrip.Items;
             items.Clear();
-            items.Add("Open AlvaDex", null, (s, e) => MainWindowController.Launch());
+            items.Add("Open AlvaDex", null, (s, e) => OpenMainWindow());
             items.Add(new ToolStripSeparator());
             ProfileSummaryCollection summary = ClientConfig.GetProfilesSummaryCollection();
             if (summary != null)
