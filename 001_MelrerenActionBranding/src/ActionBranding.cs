@@ -78,7 +78,7 @@ namespace Melreren.ActionBranding
         }
 
         public ActionBranding(PsMetadata actionMetadata, string profileGuid, String actionGuid)
-            : base(actionMetadata, profileGuid, null)
+            : base(actionMetadata, profileGuid, actionGuid)
         {
 
         }

@@ -49,7 +49,7 @@ namespace Melreren.ActionBranding
 
         public BitmapImage AddActionImage
         {
-            get { return new BitmapImage(new Uri("Images\\logotrans.png", UriKind.Relative)); }
+            get { return new BitmapImage(new Uri("pack://application:,,," + ImageSource)); }
         }
 
         public string ActionName

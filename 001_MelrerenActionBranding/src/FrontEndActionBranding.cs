@@ -79,8 +79,10 @@ namespace Melreren.ActionBranding
                 try
                 {
                     // SPIF_UPDATEINIFILE stores the change in the user profile, and
-                    // SPIF_SENDWININICHANGE broadcasts it to running windows.
-                    SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, newFilePath, SPIF_SENDWININICHANGE | SPIF_UPDATEINIFILE);
+                    // SPIF_SENDWININICHANGE broadcasts it to running windows. An image that could
+                    // not be converted leaves the current wallpaper in place.
+                    if (newFilePath != null)
+                        SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, newFilePath, SPIF_SENDWININICHANGE | SPIF_UPDATEINIFILE);
                 }
                 catch (Exception e)
                 {

@@ -34,7 +34,7 @@ namespace Melreren.ActionMapDrives
         [DllImport("mpr.dll", EntryPoint = "WNetDisconnectDialog")]
         private static extern int WNetDisconnectDialog(int phWnd, int piType);
 
-        [DllImport("mpr.dll", EntryPoint = "WNetRestoreConnectionW")]
+        [DllImport("mpr.dll", EntryPoint = "WNetRestoreConnectionW", CharSet = CharSet.Unicode)]
         private static extern int WNetRestoreConnectionW(int phWnd, string psLocalDrive);
 
         /// <summary>
@@ -127,10 +127,10 @@ namespace Melreren.ActionMapDrives
             // A missing "Mappings" node leaves an empty list rather than null.
             if (root != null)
             {
-                // Children are sorted by name as strings, so ordinal "10" comes before "2".
-                foreach (PsMetadata m in root.GetChildren().Values.OrderBy(m => m.Name))
+                // Mappings are sorted by their numeric ordinal, so "2" comes before "10".
+                foreach (Mapping m in root.GetChildren().Values.Select(m => new Mapping(m)).OrderBy(m => m.Ordinal))
                 {
-                    this.Mappings.Add(new Mapping(m));
+                    this.Mappings.Add(m);
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace Melreren.ActionMapDrives
         
         public bool CanGoAnywhere { get { return false; } }
 
-        public BitmapImage AddActionImage { get { return new BitmapImage(new System.Uri(@"Images\MapNetworkDrive.png", System.UriKind.Relative)); } }
+        public BitmapImage AddActionImage { get { return new BitmapImage(new System.Uri("pack://application:,,," + ImageSource)); } }
 
         public string ActionName { get { return ActionFactoryMapDrives.Name; } }
 

@@ -101,8 +101,8 @@ namespace Melreren.ActionMapDrives
             Mapping setting = null;
             int currentOrdinal = -1;
             // Keys are sorted as strings, which keeps all keys of one ordinal together, so a new
-            // Mapping starts whenever the ordinal changes. The resulting list is in string order,
-            // so "10" comes before "2".
+            // Mapping starts whenever the ordinal changes. The list is then sorted by its numeric
+            // ordinal, so "2" comes before "10".
             foreach (var item in info._SettingsCollection.ToDictionary().OrderBy(p => p.Key))
             {
                 Match m = groupNumberRegex.Match(item.Key);
@@ -138,7 +138,7 @@ namespace Melreren.ActionMapDrives
                     }
                 }
             }
-            return (Mappings);
+            return Mappings.OrderBy(m => m.Ordinal).ToList();
         }
 
         public static IList<string> RegistryValueKinds =
@@ -152,7 +152,8 @@ namespace Melreren.ActionMapDrives
 
         /// <summary>
         /// There are three cases. A free letter is mapped. A letter mapped to another share is
-        /// unmapped, then mapped. A letter already mapped to ShareName is left alone. The
+        /// unmapped, then mapped, when ReplaceExistingMapping is set, and otherwise left alone. A
+        /// letter already mapped to ShareName is left alone. The
         /// comparison is exact and case-sensitive. Always returns true; failures are shown as a
         /// message.
         /// </summary>
@@ -168,7 +169,7 @@ namespace Melreren.ActionMapDrives
                     SetNetworkDriveProperties(networkDrive);
                     MapDrive(networkDrive, false);
                 }
-                else if (!mappedDrive.Equals(ShareName))
+                else if (!mappedDrive.Equals(ShareName) && ReplaceExistingMapping)
                 {
                     NetworkDrive networkDrive = new NetworkDrive();
                     SetNetworkDriveProperties(networkDrive);
@@ -212,7 +213,7 @@ namespace Melreren.ActionMapDrives
                         System.Threading.Thread.Sleep(DelayBetweenUnmappingTries);
                         tries += 1;
                     }
-                    if (tries > MaxNumberOfUnmappingTries)
+                    if (tries == MaxNumberOfUnmappingTries && IsMapped(networkDrive.LocalDrive))
                     {
                         throw new Exception("Drive mapping timed out waiting for previous mapping to be removed.");
                     }
@@ -248,15 +249,18 @@ namespace Melreren.ActionMapDrives
             string result = "";
             try
             {
-                ManagementObjectSearcher driveSearcher = new ManagementObjectSearcher("root\\CIMV2",
-                   "SELECT * FROM Win32_LogicalDisk");
-
-                foreach (ManagementObject queryObj in driveSearcher.Get())
+                using (ManagementObjectSearcher driveSearcher = new ManagementObjectSearcher("root\\CIMV2",
+                   "SELECT * FROM Win32_LogicalDisk"))
+                using (ManagementObjectCollection disks = driveSearcher.Get())
                 {
-                    if (queryObj["DeviceID"].ToString().Equals(drive))
+                    foreach (ManagementObject queryObj in disks)
+                    using (queryObj)
                     {
-                        var s = queryObj["ProviderName"];
-                        if (s != null) result = s.ToString();
+                        if (queryObj["DeviceID"].ToString().Equals(drive))
+                        {
+                            var s = queryObj["ProviderName"];
+                            if (s != null) result = s.ToString();
+                        }
                     }
                 }
             }

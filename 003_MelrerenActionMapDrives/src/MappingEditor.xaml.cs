@@ -76,14 +76,16 @@ namespace Melreren.ActionMapDrives
             driveDictionary.Remove(systemDrive);
             try
             {
-                ManagementObjectSearcher driveSearcher = new ManagementObjectSearcher("root\\CIMV2",
-                   "SELECT * FROM Win32_LogicalDisk");
-
                 // WMI results only relabel or remove letters already in the dictionary. If WMI
                 // fails, the error is logged and every candidate letter stays listed.
-                foreach (ManagementObject queryObj in driveSearcher.Get())
+                using (ManagementObjectSearcher driveSearcher = new ManagementObjectSearcher("root\\CIMV2",
+                   "SELECT * FROM Win32_LogicalDisk"))
+                using (ManagementObjectCollection disks = driveSearcher.Get())
                 {
-                    UpdateDictionaryFromEntry(driveDictionary, queryObj);
+                    foreach (ManagementObject queryObj in disks)
+                    {
+                        UpdateDictionaryFromEntry(driveDictionary, queryObj);
+                    }
                 }
             }
             catch (ManagementException e)
@@ -102,7 +104,7 @@ namespace Melreren.ActionMapDrives
                 string driveID = queryObj["DeviceID"].ToString();
                 string description = queryObj["Description"].ToString();
                 var driveType = (UInt32)queryObj["DriveType"];
-                string volumeName = queryObj["VolumeName"].ToString();
+                string volumeName = (string)queryObj["VolumeName"];
                 if (driveDictionary.ContainsKey(driveID))
                 {
                     string value;
@@ -150,7 +152,10 @@ namespace Melreren.ActionMapDrives
                 cboDriveLetter.SelectedIndex = 0;
             }
             txtShareName.Focus();
-            cboDriveLetter.SelectedIndex = GetIndexFromDriveID(Mvm.DriveLetter);
+            if (!newEntry)
+            {
+                cboDriveLetter.SelectedIndex = GetIndexFromDriveID(Mvm.DriveLetter);
+            }
         }
 
         public MappingEditor(Mapping mapping, ActionMapDrivesViewModel avm)
@@ -224,21 +229,23 @@ namespace Melreren.ActionMapDrives
             // The RootFolder property accepts only named SpecialFolder values, so the private
             // field is set by reflection instead. If that field name is absent, GetField returns
             // null and SetValue throws.
-            System.Windows.Forms.FolderBrowserDialog folderDlg = new System.Windows.Forms.FolderBrowserDialog();
-            // Get type of the FolderBrowserDialog instance.
-            Type t = folderDlg.GetType();
-            // Get FieldInfo instance for the "rootFolder" field.
-            FieldInfo fi = t.GetField("rootFolder", BindingFlags.Instance | BindingFlags.NonPublic);
-            // Set the value of the rootFolder to the Network folder (CSIDL_NETWORK, 0x0012).
-            // CSIDL values: http://msdn.microsoft.com/en-us/library/windows/desktop/bb762494(v=vs.85).aspx
-            fi.SetValue(folderDlg, (Environment.SpecialFolder)18);
-
-            folderDlg.ShowDialog();
-            // Cancelling leaves SelectedPath empty, so the current share name is kept.
-            if (!string.IsNullOrEmpty(folderDlg.SelectedPath))
+            using (System.Windows.Forms.FolderBrowserDialog folderDlg = new System.Windows.Forms.FolderBrowserDialog())
             {
-                Mvm.ShareName = folderDlg.SelectedPath;
-                txtShareName.Text = folderDlg.SelectedPath;
+                // Get type of the FolderBrowserDialog instance.
+                Type t = folderDlg.GetType();
+                // Get FieldInfo instance for the "rootFolder" field.
+                FieldInfo fi = t.GetField("rootFolder", BindingFlags.Instance | BindingFlags.NonPublic);
+                // Set the value of the rootFolder to the Network folder (CSIDL_NETWORK, 0x0012).
+                // CSIDL values: http://msdn.microsoft.com/en-us/library/windows/desktop/bb762494(v=vs.85).aspx
+                fi.SetValue(folderDlg, (Environment.SpecialFolder)18);
+
+                folderDlg.ShowDialog();
+                // Cancelling leaves SelectedPath empty, so the current share name is kept.
+                if (!string.IsNullOrEmpty(folderDlg.SelectedPath))
+                {
+                    Mvm.ShareName = folderDlg.SelectedPath;
+                    txtShareName.Text = folderDlg.SelectedPath;
+                }
             }
         }
     }

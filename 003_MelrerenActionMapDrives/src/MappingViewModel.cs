@@ -25,10 +25,10 @@ namespace Melreren.ActionMapDrives
       DependencyProperty.Register("IsEnabled", typeof(bool), typeof(MappingViewModel));
 
     public static readonly DependencyProperty ShareNameProperty =
-      DependencyProperty.Register("PairName", typeof(string), typeof(MappingViewModel));
+      DependencyProperty.Register("ShareName", typeof(string), typeof(MappingViewModel));
 
     public static readonly DependencyProperty DriveLetterProperty =
-      DependencyProperty.Register("PairValue", typeof(string), typeof(MappingViewModel));
+      DependencyProperty.Register("DriveLetter", typeof(string), typeof(MappingViewModel));
 
     public static readonly DependencyProperty PromptForCredentialsProperty =
       DependencyProperty.Register("PromptForCredentials", typeof(bool), typeof(MappingViewModel));
@@ -83,6 +83,7 @@ namespace Melreren.ActionMapDrives
     public MappingViewModel(MappingViewModel clonedFrom)
     {
       CopyFromClone(clonedFrom);
+      ClonedFrom = clonedFrom;
     }
 
     public MappingViewModel(Mapping mapping, ActionMapDrivesViewModel avm)
@@ -115,9 +116,8 @@ namespace Melreren.ActionMapDrives
     public void CopyFromClone(MappingViewModel clone)
     {
       Avm = clone.Avm;
-      // Keeps the source instance. Mapping and Description are not carried over, and
-      // SetDescription is not called.
-      ClonedFrom = clone;
+      // Mapping and Description are not carried over, and SetDescription is not called. The
+      // cloning constructor records its source in ClonedFrom.
       IsEnabled = clone.IsEnabled;
       ShareName= clone.ShareName;
       DriveLetter= clone.DriveLetter;

@@ -44,7 +44,7 @@ namespace Melreren.ActionSetPrinter
         }
 
         public ActionSetPrinter(PsMetadata actionMetadata, string profileGuid, string actionGuid)
-            : base(actionMetadata, profileGuid, null)
+            : base(actionMetadata, profileGuid, actionGuid)
         {
 
         }

@@ -206,17 +206,21 @@ namespace Melreren.ActionSetPrinter
 
             // Select Printers 
             ObjectQuery printerQuery = new ObjectQuery("SELECT * FROM Win32_Printer");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(printerQuery);
             string name = "";
 
             IList<string> printers = new List<string>();
 
-            foreach (ManagementObject printer in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(printerQuery))
+            using (ManagementObjectCollection found = searcher.Get())
             {
-                // This Win32_Printer Name becomes the saved value later passed to
-                // SetDefaultPrinter.
-                name = printer["Name"].ToString();
-                printers.Add(name);
+                foreach (ManagementObject printer in found)
+                using (printer)
+                {
+                    // This Win32_Printer Name becomes the saved value later passed to
+                    // SetDefaultPrinter.
+                    name = printer["Name"].ToString();
+                    printers.Add(name);
+                }
             }
 
             return printers;

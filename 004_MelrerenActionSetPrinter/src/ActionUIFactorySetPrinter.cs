@@ -51,8 +51,7 @@ namespace Melreren.ActionSetPrinter
 
         public BitmapImage AddActionImage
         {
-            // Unlike ImageSource, this is a relative path, not a pack URI naming this assembly.
-            get { return new BitmapImage(new Uri(@"Images\logotrans.png", UriKind.Relative)); }
+            get { return new BitmapImage(new Uri("pack://application:,,," + ImageSource)); }
         }
 
         #endregion

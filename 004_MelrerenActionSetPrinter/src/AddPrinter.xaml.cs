@@ -18,7 +18,7 @@ namespace Melreren.ActionSetPrinter
         }
 
         
-        public AddPrinter(ActionSetPrinterViewModel avm)
+        public AddPrinter(ActionSetPrinterViewModel avm) : this()
         {
             this.avm = avm;
         }

@@ -177,6 +177,11 @@ namespace Melreren.ActionCustomSettings.EditControls
             {
                 Utilities.ShowErrorMessage("Invalid number string");
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                // Base-16 conversion of an empty box throws this instead of FormatException.
+                Utilities.ShowErrorMessage("Invalid number string");
+            }
             
             return ret;
         }

@@ -197,7 +197,10 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
                 treeViewModel.PSTreeIsDragDrop = true;
 
                 // The view model's move events are re-raised as this control's ProfileMoved and
-                // ActionMoved.
+                // ActionMoved. Loaded runs again after each unload, so earlier subscriptions are
+                // removed first.
+                treeViewModel.ProfileMoved -= treeViewModel_ProfileMoved;
+                treeViewModel.ActionMoved -= treeViewModel_ActionMoved;
                 treeViewModel.ProfileMoved += new TreeViewModel.ProfileMovedHandler(treeViewModel_ProfileMoved);
                 treeViewModel.ActionMoved += new TreeViewModel.ActionMovedHandler(treeViewModel_ActionMoved);
             }
