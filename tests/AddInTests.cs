@@ -89,11 +89,69 @@ namespace AlvaDex.Tests
                     office.Actions.Add(action);
                 }
                 Assert.True(service.Channel.SaveProfiles(collection, false, true, false, user));
+                System.Func<IEnumerable<string>> names = () =>
+                    service.Channel.GetProfileCollection(user).Profiles.Single().Actions.Select(a => a["MappingsName"]).OrderBy(n => n);
                 service.Channel.UserLogout();
                 service.Channel.UserLogin(user);
-                var actions = service.Channel.GetProfileCollection(user).Profiles.Single().Actions;
-                Assert.Equal(new[] { "H:", "S:" }, actions.Select(a => a["MappingsName"]).OrderBy(n => n));
+                Assert.Equal(new[] { "H:", "S:" }, names());
+                Assert.True(service.Channel.RefereshConfigurationFromRegistry());
+                Assert.Equal(new[] { "H:", "S:" }, names());
             }
+        }
+
+        [Fact]
+        public void ProfilesAndActionsReadFromMetadataKeepTheirIdAndDisabledState()
+        {
+            var metadata = new PsMetadata("ACTION.Branding");
+            metadata["Enabled"] = "0";
+            PsAction action = Configuration.OnlyConfiguration.CreateActionObject("ACTION.Branding", metadata, "profile-id", "action-id");
+            Assert.Equal("action-id", action.ActionGuid);
+            Assert.Equal("0", action.ToMetadata(false)["Enabled"]);
+
+            var profile = new PsMetadata("profile-id");
+            profile["ProfileName"] = "Off";
+            profile["Ordinal"] = "1";
+            profile["Enabled"] = "0";
+            Assert.Equal("0", new Profile("profile-id", profile, Configuration.OnlyConfiguration).ToMetadata(false)["Enabled"]);
+        }
+
+        [Fact]
+        public void AProfileWhoseActionCannotBeBuiltIsNeitherSavedNorRun()
+        {
+            var user = NewUser();
+            var info = ProfileInfo("Office", 1);
+            info.Actions.Add(Action("ACTION.CustomSettings", 0, "0ValueKind", "DWord", "0PairValue", "many"));
+            using (var service = new RunningService())
+            {
+                service.Channel.UserLogin(user);
+                var collection = new ProfileCollection();
+                collection.Profiles.Add(info);
+                Assert.False(service.Channel.SaveProfiles(collection, true, true, false, user));
+                Assert.False(service.Channel.RunActions(info, user));
+            }
+        }
+
+        /// <summary>
+        /// An add-in beside the service whose factory fails to construct while Fail is set.
+        /// </summary>
+        [System.ComponentModel.Composition.Export(typeof(IActionFactory))]
+        public class BrokenAddIn : Melreren.ActionSetPrinter.ActionFactorySetPrinter
+        {
+            internal static bool Fail;
+            public BrokenAddIn() { if (Fail) throw new System.InvalidOperationException("broken add-in"); }
+        }
+
+        [Fact]
+        public void TheServiceStartsWhenAnAddInFailsToLoad()
+        {
+            BrokenAddIn.Fail = true;
+            try
+            {
+                using (var service = new RunningService())
+                    Assert.True(service.Channel.UserLogin(NewUser()).Successful);
+            }
+            finally { BrokenAddIn.Fail = false; }
+            Assert.Contains(LogEntries(), e => e.Contains("Error loading factories"));
         }
 
         [Fact]

@@ -144,8 +144,7 @@ namespace Melreren.AlvaDex
 
             sb.Append(string.Format("       SETTINGS{0}", CRLF));
             // Keys beginning "chk" in any case are left out and the rest are sorted by key.
-            // Substring(0,3) throws for any key shorter than three characters.
-            foreach (SerializableKeyValuePair settingNVPair in _SettingsCollection.Settings.Where(s=>s.Key.Substring(0,3).ToLower() != "chk").OrderBy(s => s.Key))
+            foreach (SerializableKeyValuePair settingNVPair in _SettingsCollection.Settings.Where(s => !s.Key.StartsWith("chk", StringComparison.OrdinalIgnoreCase)).OrderBy(s => s.Key))
             {
                 sb.Append(string.Format("         {0} : {1}{2}", settingNVPair.Key, settingNVPair.Value, CRLF));
             }

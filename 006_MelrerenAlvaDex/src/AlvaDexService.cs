@@ -139,13 +139,13 @@ namespace Melreren.AlvaDex
             {
                 if (firstTime || Configuration.OnlyConfiguration.LastLanStatus || newLanStaus) // This stops the enabling being called every time the LAN adapter comes up.
                 {
-                    // The wrap keeps the id passed to SwitchWiFi within 1..4096. The increment
-                    // happens inside the thread.
-                    eventId %= 4096;
+                    // The id is taken atomically before the thread starts, and the mask keeps it
+                    // within 1..4096.
+                    int id = (Interlocked.Increment(ref eventId) & 4095) + 1;
 
                     Thread thread = new Thread(() =>
                     {
-                        WiFiSwitcher.SwitchWiFi(++eventId, newLanStaus);
+                        WiFiSwitcher.SwitchWiFi(id, newLanStaus);
                     }
                         );
                     thread.Start();

@@ -232,12 +232,12 @@ namespace Melreren.AlvaDex
         #region -  LoadUSerProfiles  -
         public static bool LoadUserProfiles()
         {
-            // The list is cleared before the lock is taken. If the user has no stored profiles
-            // node, UserProfiles is left empty rather than keeping its old contents.
-            onlyConfiguration.UserProfiles.Clear();
             var rv = false;
             lock (onlyConfiguration)
             {
+                // If the user has no stored profiles node, UserProfiles is left empty rather than
+                // keeping its old contents.
+                onlyConfiguration.UserProfiles.Clear();
                 // Loading requires both a user name and a SID. Without them nothing is read and
                 // false is returned.
                 if (!Utilities.IsEmpty(onlyConfiguration.UserName) && !Utilities.IsEmpty(onlyConfiguration.UserSid))
@@ -305,15 +305,14 @@ namespace Melreren.AlvaDex
                         // machine-wide location. User profiles go under the user's SID.
                         if (!designMode) sid = onlyConfiguration.UserSid;
                         cData = onlyConfiguration.WriteProfilesCollectionToMetadata(profilesCollection, false);
-                        // In user mode the shadow actions are written first. Their result is then
-                        // overwritten by the profiles write, so only the last write decides the
-                        // returned success.
+                        // In user mode the shadow actions are written first. Both writes must
+                        // succeed for the save to report success.
                         if (!designMode)
                         {
                             var shadows = onlyConfiguration.WriteShadowProfilesCollectionToMetadata();
                             success = RegistryConfigurationData.WriteMetadataToRegistry(sid, shadows);
                         }
-                        success = RegistryConfigurationData.WriteMetadataToRegistry(sid, cData);
+                        success &= RegistryConfigurationData.WriteMetadataToRegistry(sid, cData);
                         // Wi-Fi settings are saved with the corporate profiles only in design
                         // mode, and only if the profiles write succeeded.
                         if (designMode) 
@@ -482,10 +481,11 @@ namespace Melreren.AlvaDex
             bool rv = false;
             lock (onlyConfiguration)
             {
-                rv = LoadUserProfiles();
-                // Both loads always run. &= keeps true only if both found data, and the check that
-                // follows forces actions for whatever profile now applies.
-                rv &= LoadCorporateConfiguration();
+                // Corporate profiles load first, so the user's actions are grafted onto the new
+                // ones. Both loads always run. &= keeps true only if both found data, and the check
+                // that follows forces actions for whatever profile now applies.
+                rv = LoadCorporateConfiguration();
+                rv &= LoadUserProfiles();
                 onlyConfiguration.PerformNetworkProfileCheck(true);
             }
             return rv;
@@ -999,14 +999,14 @@ namespace Melreren.AlvaDex
             try
             {
                 // Composition fills importFactories. If composition fails, the error is logged and
-                // the loop below still runs on whatever was imported.
+                // importFactories stays null, so no add-in is registered.
                 container.ComposeParts(this);
             }
             catch (CompositionException ex)
             {
                 Utilities.LogError("Error loading factories", ex);
             }
-            foreach (IActionFactory factory in importFactories)
+            foreach (IActionFactory factory in importFactories ?? Enumerable.Empty<IActionFactory>())
             {
                 // In Lite mode only factories named in LiteActionNames are registered. A later
                 // factory with the same ActionName replaces an earlier one.

@@ -186,7 +186,7 @@ namespace Melreren.AlvaDex
                 Address[Address.Length -1] == 0x00)
             {
                 Utilities.ShowInformationMessage(NetworkIPAddress.TrailingZeroWarning);
-               return false;
+               return true;
             }
             return false;
         }

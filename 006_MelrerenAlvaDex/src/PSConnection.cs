@@ -186,9 +186,9 @@ namespace Melreren.AlvaDex
             if (adapter.NetworkInterfaceType.ToString() == "Wireless80211" &&
                  adapter.OperationalStatus.ToString() == "Up")
             {
-                // For an up wireless adapter the SSID is filled with the adapter ID; in every
-                // other case it stays null.
-                this.SSID = adapter.Id;
+                // For an up wireless adapter the SSID is that of the network its Wi-Fi interface
+                // is connected to; in every other case it stays null.
+                this.SSID = WiFiSwitcher.GetCurrentlyConnectedWifi(adapter.Description);
             }
 
             this.Name = adapter.Name;

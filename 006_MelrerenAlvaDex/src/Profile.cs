@@ -282,9 +282,8 @@ namespace Melreren.AlvaDex
             profileMetadata[ProfileNameName] = ProfileName;
             profileMetadata[IsUserProfileName] = IsUserProfile ? "1" : "0";
             profileMetadata[IsDefaultProfileName] = IsDefaultProfile ? "1" : "0";
-            // Only enabled profiles carry actions and queries, so Enabled is always written as
-            // "1".
-            profileMetadata[EnabledName] = "1";
+            // A disabled profile is written back disabled; it carries no actions or queries.
+            profileMetadata[EnabledName] = IsEnabled ? "1" : "0";
 
             // Only actions whose user flag matches the profile's own are written, so user actions
             // are left out of a system profile and the reverse.

@@ -138,9 +138,7 @@ namespace Melreren.AlvaDex
             // The base class will write all the header information
             metadata[IsUserActionKeyName] = this.IsUserAction ? "1" : "0";
             metadata[OrdinalKeyName] = this.Ordinal.ToString();
-            // Always written as "1"; IsEnabled is not saved, so a disabled action becomes enabled
-            // after a save and reload.
-            metadata[EnabledKeyName] = "1";
+            metadata[EnabledKeyName] = this.IsEnabled ? "1" : "0";
             
             if (withHelp)
             {

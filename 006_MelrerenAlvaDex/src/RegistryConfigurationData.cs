@@ -198,9 +198,11 @@ namespace Melreren.AlvaDex
                 {
                     RegistryKey softwareKey;
                     if (forUser)
-                        softwareKey = Registry.Users.OpenSubKey(sid).OpenSubKey("Software", true);
+                        using (RegistryKey hiveKey = Registry.Users.OpenSubKey(sid))
+                            softwareKey = hiveKey.OpenSubKey("Software", true);
                     else
                         softwareKey = Registry.LocalMachine.OpenSubKey(MachineRegistryPath, true);
+                    using (softwareKey)
                     using (RegistryKey melrerenKey = softwareKey.CreateSubKey(Constants.MelrerenKeyName))
                     {
                         if (melrerenKey == null)

@@ -70,10 +70,12 @@ namespace Melreren.AlvaDex
 
                 if(dict.Count > 0)
                 {
-                    retVal = new PsMetadata(registryKeys[collection]);
+                    retVal = new PsMetadata(registryKeys[collection], withHelp ? SettingsHelp.GetHelpText(collection, "") : null);
                     foreach (KeyValuePair<string, string> pair in dict)
                     {
                         retVal[pair.Key] = pair.Value;
+                        if (withHelp)
+                            retVal.HelpNameValuePairs[pair.Key] = SettingsHelp.GetHelpText(collection, pair.Key);
                     }
                 }
             }

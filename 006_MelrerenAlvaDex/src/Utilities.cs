@@ -236,7 +236,7 @@ namespace Melreren.AlvaDex
         /// </summary>
         public static Tuple<string, int> SplitUrlAndPort(this string stringToSplit, int defaultPort)
         {
-            var url = stringToSplit.Trim();
+            var url = stringToSplit?.Trim();
             var port = defaultPort;
 
             if (!IsEmpty(stringToSplit))

@@ -32,6 +32,7 @@ namespace Melreren.AlvaDex
                     AlvaDexService.LogInUser(userInfo);
                     result.AllowAdminMode = Configuration.OnlyConfiguration.AllowAdminMode;
                 }
+                else result.Successful = false;
             } catch (Exception ex)
             {
                 result.Successful = false;
@@ -251,6 +252,7 @@ namespace Melreren.AlvaDex
                     }
                 } catch (Exception ex)
                 {
+                    result = false;
                     Utilities.LogError("Unhandled Error in SaveProfiles().", ex.ToString());
                 }
             }

@@ -27,9 +27,12 @@ namespace Melreren.AlvaDex
             return result;
         }
 
-        static void WaitForExistingOperationToFinish()
+        /// <summary>
+        /// Waits until no operation runs, then marks this one as running, in one atomic step.
+        /// </summary>
+        static void WaitForExistingOperationToFinish(int eventId)
         {
-            while (eventID != -1)
+            while (System.Threading.Interlocked.CompareExchange(ref eventID, eventId, -1) != -1)
             {
                 System.Threading.Thread.Sleep(100);
             }
@@ -38,8 +41,7 @@ namespace Melreren.AlvaDex
 
         static public void SwitchWiFi(int eventId, bool isLanUp)
         {
-            WaitForExistingOperationToFinish();
-            eventID = eventId;
+            WaitForExistingOperationToFinish(eventId);
 
             Switching updown = isLanUp ? Switching.Disconnect : Switching.Connect;
             try
@@ -67,12 +69,13 @@ namespace Melreren.AlvaDex
                                         {
                                             try
                                             {
-                                                wlanIface.Connect(NativeWifi.Wlan.WlanConnectionMode.Profile, NativeWifi.Wlan.Dot11BssType.Any, managedSsid);
+                                                wlanIface.Connect(NativeWifi.Wlan.WlanConnectionMode.Profile, NativeWifi.Wlan.Dot11BssType.Any, network.profileName);
                                                 Configuration.OnlyConfiguration.LastKnownSsid = ssid;
                                                 break;
                                             }
-                                            catch (Exception)
+                                            catch (Exception ex)
                                             {
+                                                Utilities.LogError(string.Format("Unable to connect to Wi-Fi network {0}.", managedSsid), ex);
                                                 break;
                                             }
                                         }
@@ -100,7 +103,7 @@ namespace Melreren.AlvaDex
                                         if ((network.flags & NativeWifi.Wlan.WlanAvailableNetworkFlags.Connected) == NativeWifi.Wlan.WlanAvailableNetworkFlags.Connected)
                                         {
                                             wlanIface.Disconnect();
-                                            Configuration.OnlyConfiguration.LastKnownSsid = network.profileName;
+                                            Configuration.OnlyConfiguration.LastKnownSsid = ssid;
                                         }
                                     }
                                 }
@@ -181,12 +184,15 @@ namespace Melreren.AlvaDex
             return result;
         }
 
-        public static string GetCurrentlyConnectedWifi()
+        /// <summary>
+        /// The SSID connected on the Wi-Fi interfaces, or on the one with the given description.
+        /// </summary>
+        public static string GetCurrentlyConnectedWifi(string interfaceDescription = null)
         {
             String ssid = null;
             try
             {
-                foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces())
+                foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces().Where(i => interfaceDescription == null || i.InterfaceDescription == interfaceDescription))
                 {
                     var wlaniface = wlanIface.GetAvailableNetworkList(0);
                     if (wlaniface != null)

@@ -77,7 +77,7 @@ namespace Melreren.AlvaDexClient
             try
             {
                 //Function to get the message from wcf service.
-                Settings settings = onlyConfig._service.GetSettings(onlyConfig.UserInfo);
+                Settings settings = onlyConfig.service.GetSettings(onlyConfig.UserInfo);
                 // WiFiInfo is always replaced with a fresh object that defaults to
                 // NoManagedWifi, so a null settings reply or an unparsable WifiOption still
                 // leaves a usable WiFi node for GetProfilesFromService.
@@ -123,7 +123,7 @@ namespace Melreren.AlvaDexClient
                 }
                 // Private settings are fetched even when the shared settings came back null, so
                 // the last export path is still restored in that case.
-                Settings localPrivateSettings = onlyConfig._service.GetLocalSettings(onlyConfig.UserInfo);
+                Settings localPrivateSettings = onlyConfig.service.GetLocalSettings(onlyConfig.UserInfo);
                 var privateSettings = localPrivateSettings.GetDictionary(Melreren.AlvaDex.Settings.Collection.LocalSettings);
                 string lastExportPath;
                 // LastExportPath is only overwritten when the key exists, so an earlier value

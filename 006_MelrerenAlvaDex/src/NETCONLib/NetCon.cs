@@ -30,6 +30,13 @@ namespace NETCONLib
     public interface INetSharingManager
     {
         /// <summary>
+        /// Holds the vtable slots of the four getters that come first in the real interface
+        /// (SharingInstalled, EnumPublicConnections, EnumPrivateConnections and
+        /// INetSharingConfigurationForINetConnection), which are not used here.
+        /// </summary>
+        void _VtblGap1_4();
+
+        /// <summary>
         /// Interface members are bound by their order and dispatch IDs, so the order and the IDs
         /// must stay as they are.
         /// </summary>

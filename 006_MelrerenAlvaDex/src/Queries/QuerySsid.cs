@@ -33,8 +33,7 @@ namespace Melreren.AlvaDex.Queries
         }
 
         /// <summary>
-        /// PSConnection.SSID holds the adapter id, not the network name, so the connected SSID is
-        /// asked of the Wi-Fi interfaces. An empty value never matches.
+        /// The connected SSID is asked of the Wi-Fi interfaces. An empty value never matches.
         /// </summary>
         public override bool ApplyQuery(IList<PSConnection> connectionDetails)
         {
