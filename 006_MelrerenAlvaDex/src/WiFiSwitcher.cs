@@ -69,7 +69,9 @@ namespace Melreren.AlvaDex
                                         {
                                             try
                                             {
-                                                wlanIface.Connect(NativeWifi.Wlan.WlanConnectionMode.Profile, NativeWifi.Wlan.Dot11BssType.Any, network.profileName);
+                                                // The network's own profile, whose name may differ from its SSID;
+                                                // an entry without one tries the SSID as the profile name.
+                                                wlanIface.Connect(NativeWifi.Wlan.WlanConnectionMode.Profile, NativeWifi.Wlan.Dot11BssType.Any, Utilities.IsEmpty(network.profileName) ? managedSsid : network.profileName);
                                                 Configuration.OnlyConfiguration.LastKnownSsid = ssid;
                                                 break;
                                             }
