@@ -266,12 +266,12 @@ namespace Melreren.ActionBranding
         {
 
             TileModes mode = TileModes.Centered;
-            int temp;
-            if (int.TryParse(str, out temp))
+            int number;
+            if (int.TryParse(str, out number))
             {
-                if (Enum.IsDefined(typeof(TileModes), temp))
+                if (Enum.IsDefined(typeof(TileModes), number))
                 {
-                    mode = (TileModes)temp;
+                    mode = (TileModes)number;
                 }
             }
             return mode;

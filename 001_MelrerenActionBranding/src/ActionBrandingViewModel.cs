@@ -41,7 +41,7 @@ namespace Melreren.ActionBranding
         public static readonly DependencyProperty ScreensaverProperty = DependencyProperty.Register("Screensaver", typeof(string), typeof(ActionBrandingViewModel));
         public static readonly DependencyProperty ScreenSaveTimeOutProperty = DependencyProperty.Register("ScreenSaveTimeOut", typeof(int), typeof(ActionBrandingViewModel));
         public static readonly DependencyProperty ScreenSaverIsSecureProperty = DependencyProperty.Register("ScreenSaverIsSecure", typeof(bool), typeof(ActionBrandingViewModel));
-        public static readonly DependencyProperty ManageScreenSaverProperty = DependencyProperty.Register("ManageSreenSaver", typeof(bool), typeof(ActionBrandingViewModel));
+        public static readonly DependencyProperty ManageScreenSaverProperty = DependencyProperty.Register("ManageScreenSaver", typeof(bool), typeof(ActionBrandingViewModel));
 
         private TabBodyActionBranding tabBody;
         #endregion
@@ -143,17 +143,17 @@ namespace Melreren.ActionBranding
         /// </summary>
         protected override void SetPropertiesFromActionInfo()
         {
-            loadScreensaverDetails();
+            LoadScreensaverDetails();
             LoadTileModes();
             Wallpaper = ActionInfo[ActionBranding.WallpaperKeyName];
             Screensaver = ScreenSaverDescriptionFromPath(ActionInfo[ActionBranding.ScreensaverKeyName]);
-            TileMode = Utilities.ToInteger(ActionInfo[ActionBranding.TileModeKeyName], 0);
+            TileMode = Utilities.ToInteger(ActionInfo[ActionBranding.TileModeKeyName], (int)ActionBranding.TileModes.Tiled);
             ScreenSaveTimeOut = Utilities.ToInteger(ActionInfo[ActionBranding.ScreenSaveTimeOutKeyName], ActionBranding.DefaultScreenSaverTimeOut);
             ScreenSaverIsSecure = (ActionInfo[ActionBranding.ScreenSaverIsSecureKeyName] == one);
             ManageScreenSaver = (ActionInfo[ActionBranding.ManageScreenSaverKeyName] == one);
         }
 
-        private void loadScreensaverDetails()
+        private void LoadScreensaverDetails()
         {
             screensavers = GetScreenSaversOnSystem();
             ScreenSavers = new ObservableCollection<string>();
@@ -170,11 +170,11 @@ namespace Melreren.ActionBranding
         {
 
             Screensaver = NoScreensaverName;
-            TileMode = 0;
+            TileMode = (int)ActionBranding.TileModes.Tiled;
             Wallpaper = blank;
             ScreenSaveTimeOut = ActionBranding.DefaultScreenSaverTimeOut;
             ScreenSaverIsSecure = false;
-            loadScreensaverDetails();
+            LoadScreensaverDetails();
             LoadTileModes();
         }
 
@@ -248,11 +248,11 @@ namespace Melreren.ActionBranding
             string screenSaverName = NoScreensaverName;
             if (!Utilities.IsEmpty(path))
             {
-                var asd = screensavers.FirstOrDefault(p => p.Value == path);
+                var match = screensavers.FirstOrDefault(p => p.Value == path);
                 // The default pair from FirstOrDefault has a null Value, which marks no match.
-                if (asd.Value != null)
+                if (match.Value != null)
                 {
-                    screenSaverName = asd.Key;
+                    screenSaverName = match.Key;
                 }
             }
             return screenSaverName;

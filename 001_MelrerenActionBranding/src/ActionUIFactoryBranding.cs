@@ -63,11 +63,7 @@ namespace Melreren.ActionBranding
         /// </summary>
         public RibbonMenuItem AddActionButton
         {
-            get
-            {
-                RibbonMenuItem item = new AddActionButtonBranding();
-                return item;
-            }
+            get { return new AddActionButtonBranding(); }
         }
 
 

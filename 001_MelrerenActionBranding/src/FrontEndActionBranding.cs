@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 using Melreren.AlvaDex;
 using Melreren.WPF.Controls;
 using Melreren.WPF.Controls.ProfileTreeControl;
-using Melreren.ActionBranding;
 
 namespace Melreren.ActionBranding
 {
@@ -105,18 +104,13 @@ namespace Melreren.ActionBranding
         }
 
         /// <summary>
-        /// Value is in seconds. These two calls omit SPIF_UPDATEINIFILE, so they change the current
+        /// The timeout is in seconds. These two calls omit SPIF_UPDATEINIFILE, so they change the current
         /// session without writing to the profile.
         /// </summary>
-        public static void SetScreenSaverTimeout(int Value, bool isSecure)
+        public static void SetScreenSaverTimeout(int seconds, bool isSecure)
         {
-            string refStringt = null;
-
-            int iSecure = isSecure ? 1 : 0;
-
-            SystemParametersInfo(SPI_SETSCREENSAVERTIMEOUT, Value, refStringt, SPIF_SENDWININICHANGE);
-            SystemParametersInfo(SPI_SETSCREENSAVESECURE, iSecure, refStringt, SPIF_SENDWININICHANGE);
-            return;
+            SystemParametersInfo(SPI_SETSCREENSAVERTIMEOUT, seconds, null, SPIF_SENDWININICHANGE);
+            SystemParametersInfo(SPI_SETSCREENSAVESECURE, isSecure ? 1 : 0, null, SPIF_SENDWININICHANGE);
         }
     }
 }

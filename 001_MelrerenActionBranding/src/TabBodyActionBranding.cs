@@ -33,17 +33,17 @@ namespace Melreren.ActionBranding
         private void btnWallpaper_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            System.Windows.Forms.OpenFileDialog saveFileDialog1 = new System.Windows.Forms.OpenFileDialog();
-            saveFileDialog1.Title = "Select a wallpaper file";
-            saveFileDialog1.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            saveFileDialog1.Filter = "Image files|*.bmp;*.jpg;*.jpeg;*.png";
-            saveFileDialog1.FilterIndex = 2;
-            saveFileDialog1.RestoreDirectory = true;
+            System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+            openFileDialog.Title = "Select a wallpaper file";
+            openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            openFileDialog.Filter = "Image files|*.bmp;*.jpg;*.jpeg;*.png";
+            openFileDialog.FilterIndex = 2;
+            openFileDialog.RestoreDirectory = true;
 
             // Cancel leaves Wallpaper unchanged.
-            if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                avm.Wallpaper = saveFileDialog1.FileName;
+                avm.Wallpaper = openFileDialog.FileName;
             }
         }
 
