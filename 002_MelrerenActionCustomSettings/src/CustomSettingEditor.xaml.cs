@@ -72,7 +72,7 @@ namespace Melreren.ActionCustomSettings
                   {
                      // Clear value if switching to different editor
                      if (currentlyLoadedControlKind != null)
-                        Csvm.SettingValue = (Int32)0;
+                        Csvm.SettingValue = 0;
 
                      spValue.Children.Add(new EditControls.IntegerEditControl(Csvm));
                      break;
@@ -82,7 +82,7 @@ namespace Melreren.ActionCustomSettings
                   {
                      // Clear value if switching to different editor
                      if (currentlyLoadedControlKind != null)
-                        Csvm.SettingValue = (Int64)0;
+                        Csvm.SettingValue = 0L;
 
                      spValue.Children.Add(new EditControls.IntegerEditControl(Csvm));
                      break;

@@ -35,20 +35,10 @@ namespace Melreren.ActionCustomSettings
 
       public void EditSetting()
       {
-         try
-         {
-            // The editor works on a copy, so the line's view model changes only if the dialog is
-            // accepted.
-            CustomSettingEditor cse = new CustomSettingEditor(new CustomSettingViewModel(Csvm));
-            cse.ShowDialog();
-         }
-         catch (Exception)
-         {
-            // Rethrowing keeps the dialog's exceptions visible to the caller.
-            throw;
-         }
-
-         return;
+         // The editor works on a copy, so the line's view model changes only if the dialog is
+         // accepted.
+         CustomSettingEditor editor = new CustomSettingEditor(new CustomSettingViewModel(Csvm));
+         editor.ShowDialog();
       }
    }
 }

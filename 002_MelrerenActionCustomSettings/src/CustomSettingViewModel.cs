@@ -56,16 +56,12 @@ namespace Melreren.ActionCustomSettings
 
       public string DisplayValue
       {
-         get { return (string)GetValue(PairValueProperty); }
-         set { SetValue(PairValueProperty, value); }
+         get { return (string)GetValue(DisplayValueProperty); }
+         set { SetValue(DisplayValueProperty, value); }
       }
 
-      /// <summary>
-      /// The property is registered as "PairValue" but exposed as DisplayValue; a binding must use
-      /// the registered name.
-      /// </summary>
-      public static readonly DependencyProperty PairValueProperty =
-         DependencyProperty.Register("PairValue", typeof(string), typeof(CustomSettingViewModel));
+      public static readonly DependencyProperty DisplayValueProperty =
+         DependencyProperty.Register("DisplayValue", typeof(string), typeof(CustomSettingViewModel));
 
       public string ValueKind
       {
@@ -120,8 +116,8 @@ namespace Melreren.ActionCustomSettings
 
          CustomSetting = customSetting;
          Avm = avm;
-         // The cast throws unless avm is a TreeNodeViewModel; a null avm also throws here.
-         IsEnabled = ((Melreren.WPF.Controls.ProfileTreeControl.TreeNodeViewModel)avm).IsEnabled;
+         // A null avm throws here.
+         IsEnabled = avm.IsEnabled;
 
          // A new entry defaults to a CurrentUser String value with an empty path and name.
          if (customSetting == null)

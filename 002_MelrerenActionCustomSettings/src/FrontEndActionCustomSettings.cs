@@ -25,9 +25,7 @@ namespace Melreren.ActionCustomSettings
          IDeferredAction deferredAction = null;
          // The deferred action runs only when the action's Refresh entry equals "1"; otherwise the
          // caller gets null.
-         string refreshVal = actionInfo["Refresh"];
-
-         if (refreshVal == one)
+         if (actionInfo[ActionCustomSettings.RefreshKeyName] == one)
             deferredAction = new ActionCustomSettingsDeferredAction();
 
          return deferredAction;

@@ -43,14 +43,14 @@ namespace Melreren.ActionCustomSettings.EditControls
         {
             // Reads the provider's live byte list, so insertions and deletions made in the editor
             // are kept in the stored value.
-            var l = ((Be.Windows.Forms.DynamicByteProvider)(hexBox.ByteProvider)).Bytes;
-            this.Vm.SettingValue = Melreren.AlvaDex.Utilities.ListToArray(l);
+            var bytes = ((Be.Windows.Forms.DynamicByteProvider)hexBox.ByteProvider).Bytes;
+            this.Vm.SettingValue = Melreren.AlvaDex.Utilities.ListToArray(bytes);
             return true;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var wfh = new System.Windows.Forms.Integration.WindowsFormsHost();
+            var host = new System.Windows.Forms.Integration.WindowsFormsHost();
             hexBox = new Be.Windows.Forms.HexBox();
             hexBox.AllowDrop = false;
             hexBox.BytesPerLine = 8;
@@ -58,17 +58,17 @@ namespace Melreren.ActionCustomSettings.EditControls
             hexBox.LineInfoVisible = true;
             hexBox.StringViewVisible = true;
 
-            wfh.Child = hexBox;
+            host.Child = hexBox;
 
             // SettingValue must already hold a byte array; the cast throws for any other type and
             // null passes through to ArrayToList.
             byte[] buffer = (byte[])this.Vm.SettingValue;
-            var l = Melreren.AlvaDex.Utilities.ArrayToList(buffer);
-            hexBox.ByteProvider = new Be.Windows.Forms.DynamicByteProvider(l);
+            var bytes = Melreren.AlvaDex.Utilities.ArrayToList(buffer);
+            hexBox.ByteProvider = new Be.Windows.Forms.DynamicByteProvider(bytes);
 
             // The host is created and added only once the control is loaded, so Validate must not
             // run before Loaded or hexBox is still null.
-            gdMain.Children.Add(wfh);
+            gdMain.Children.Add(host);
         }
 
         #endregion

@@ -102,14 +102,13 @@ namespace Melreren.ActionCustomSettings.EditControls
                 {
                     // The stored QWORD is signed; showing its unsigned form means -1 appears as
                     // 18446744073709551615, or ffffffffffffffff in hex.
-                    currentValue64 = Melreren.AlvaDex.Utilities.ToUnsignedRepresentation((long)Vm.SettingValue);
+                    currentValue64 = Utilities.ToUnsignedRepresentation((long)Vm.SettingValue);
                 }
                 else
                 {
                     // A DWORD is kept as int, so -1 shows as 4294967295 after conversion to its
                     // unsigned bit pattern.
-                    uint val = Melreren.AlvaDex.Utilities.ToUnsignedRepresentation((int)Vm.SettingValue);
-                    currentValue64 = val;
+                    currentValue64 = Utilities.ToUnsignedRepresentation((int)Vm.SettingValue);
                 }
             }
             return currentValue64.ToString();
@@ -121,12 +120,11 @@ namespace Melreren.ActionCustomSettings.EditControls
             {
                 if (isQword)
                 {
-                    currentValue64 = Melreren.AlvaDex.Utilities.ToUnsignedRepresentation((long)Vm.SettingValue);
+                    currentValue64 = Utilities.ToUnsignedRepresentation((long)Vm.SettingValue);
                 }
                 else
                 {
-                    uint val = Melreren.AlvaDex.Utilities.ToUnsignedRepresentation((int)Vm.SettingValue);
-                    currentValue64 = val;
+                    currentValue64 = Utilities.ToUnsignedRepresentation((int)Vm.SettingValue);
                 }
             }
             
@@ -157,12 +155,12 @@ namespace Melreren.ActionCustomSettings.EditControls
                     msg = String.Format("Out of range. Must be beteen 0 and {0}.", UInt64.MaxValue);
                     // Parses the text unsigned for range checking, then stores the signed form
                     // with the same bits.
-                    Vm.SettingValue = Melreren.AlvaDex.Utilities.ToSignedRepresentation(StringToUint64(txtValue.Text, rbHex.IsChecked.Value));
+                    Vm.SettingValue = Utilities.ToSignedRepresentation(StringToUint64(txtValue.Text, rbHex.IsChecked.Value));
                 }
                 else
                 {
                     msg = String.Format("Out of range. Must be beteen 0 and {0}.", UInt32.MaxValue);
-                    Vm.SettingValue = Melreren.AlvaDex.Utilities.ToSignedRepresentation(StringToUint32(txtValue.Text, rbHex.IsChecked.Value));
+                    Vm.SettingValue = Utilities.ToSignedRepresentation(StringToUint32(txtValue.Text, rbHex.IsChecked.Value));
                 }
                 
                 ret = true;
@@ -188,49 +186,22 @@ namespace Melreren.ActionCustomSettings.EditControls
 
         private uint StringToUint32(string s,bool hexFormat)
         {
-            uint ret = 0;
-
-            try
+            if (hexFormat)
             {
-                if (hexFormat)
-                {
-                    // Base 16 parsing rejects a sign and overflows above ffffffff; an empty string
-                    // throws rather than yielding zero.
-                    ret = Convert.ToUInt32(s, 16);
-                }
-                else
-                {
-                    ret = Convert.ToUInt32(s);
-                }
+                // Base 16 parsing rejects a sign and overflows above ffffffff; an empty string
+                // throws rather than yielding zero.
+                return Convert.ToUInt32(s, 16);
             }
-            catch (Exception)
-            {
-                throw;
-            }
-
-            return ret;
+            return Convert.ToUInt32(s);
         }
 
         private ulong StringToUint64(string s, bool hexFormat)
         {
-            ulong ret = 0;
-            try
+            if (hexFormat)
             {
-                if (hexFormat)
-                {
-                    ret = Convert.ToUInt64(s, 16);
-                }
-                else
-                {
-                    ret = Convert.ToUInt64(s);
-                }
+                return Convert.ToUInt64(s, 16);
             }
-            catch (Exception)
-            {
-                throw;
-            }
-
-            return ret;
+            return Convert.ToUInt64(s);
         }
 
 

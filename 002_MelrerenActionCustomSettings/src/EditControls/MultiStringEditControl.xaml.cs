@@ -50,9 +50,8 @@ namespace Melreren.ActionCustomSettings.EditControls
       {
          // With StringSplitOptions.None, empty lines are kept, so empty text gives one empty
          // string.
-         string[] sa = txtValue.Text.Split(new string[] { Environment.NewLine },
-                                           StringSplitOptions.None);
-         Vm.SettingValue = sa;
+         Vm.SettingValue = txtValue.Text.Split(new string[] { Environment.NewLine },
+                                               StringSplitOptions.None);
          return true;
       }
    }
