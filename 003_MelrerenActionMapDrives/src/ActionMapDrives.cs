@@ -58,7 +58,7 @@ namespace Melreren.ActionMapDrives
         public const string actionName = "ACTION.MapDrives";
         public override string ActionName { get { return actionName; } }
 
-        public const string NewMappsingsName = "< New mappings >";
+        public const string NewMappingsName = "< New mappings >";
 
         public const string MappingsNameKeyName = "MappingsName";
 
@@ -138,12 +138,7 @@ namespace Melreren.ActionMapDrives
         protected override void PopulateFromActionInfo(ActionInfo actionInfo)
         {
             SettingsName = actionInfo[MappingsNameKeyName];
-            IList<Mapping> mappings = new List<Mapping>();
             Mappings = Mapping.CreateMappingsList(actionInfo);
-            foreach (Mapping s in mappings.OrderBy(s => s.Ordinal))
-            {
-                Mappings.Add(s);
-            }
         }
     }
 }

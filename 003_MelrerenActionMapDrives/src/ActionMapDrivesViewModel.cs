@@ -64,24 +64,22 @@ namespace Melreren.ActionMapDrives
             ActionInfo = new ActionInfo(ActionInfo.ProfileGuid);
             ActionInfo.ActionName = ActionMapDrives.actionName;
             ActionInfo[ActionMapDrives.MappingsNameKeyName] = Name;
-            IList<Mapping> m = new List<Mapping>();
-            int oCounter = 0;
-            foreach (MappingLine ml in MappingLines)
+            IList<Mapping> mappings = new List<Mapping>();
+            int ordinal = 0;
+            foreach (MappingLine line in MappingLines)
             {
-                var newMapping = ml.Mvm.ToMapping(oCounter++);
-                m.Add(newMapping);
+                mappings.Add(line.Mvm.ToMapping(ordinal++));
             }
-            Mapping.UpdateInfoFromMappingCollection(ActionInfo, m);
+            Mapping.UpdateInfoFromMappingCollection(ActionInfo, mappings);
         }
 
         protected override void SetPropertiesFromActionInfo()
         {
             MappingLines = new ObservableCollection<MappingLine>();
             Name = ActionInfo[ActionMapDrives.MappingsNameKeyName];
-            IList<Mapping> m = Mapping.CreateMappingsList(ActionInfo);
-            foreach (Mapping ms in m)
+            foreach (Mapping mapping in Mapping.CreateMappingsList(ActionInfo))
             {
-                MappingLines.Add(new MappingLine(this, new MappingViewModel(ms, this)));
+                MappingLines.Add(new MappingLine(this, new MappingViewModel(mapping, this)));
             }
         }
 

@@ -30,8 +30,8 @@ namespace Melreren.ActionMapDrives
             actionInfo[Ordinal.ToString() + ShareNameKeyName] = ShareName;
             actionInfo[Ordinal.ToString() + DriveNameKeyName] = DriveName;
             // Flags are written as "1" or "0". Readers treat any value other than "1" as false.
-            actionInfo[Ordinal.ToString() + PromptForCredentialsKeyName] = PromptForCredentials ? "1" : "0";
-            actionInfo[Ordinal.ToString() + ReplaceExistingMappingKeyName] = ReplaceExistingMapping ? "1" : "0";
+            actionInfo[Ordinal.ToString() + PromptForCredentialsKeyName] = PromptForCredentials ? one : zero;
+            actionInfo[Ordinal.ToString() + ReplaceExistingMappingKeyName] = ReplaceExistingMapping ? one : zero;
 
         }
 
@@ -97,7 +97,7 @@ namespace Melreren.ActionMapDrives
 
         public static IList<Mapping> CreateMappingsList(ActionInfo info)
         {
-            IList<Mapping> Mappings = new List<Mapping>();
+            IList<Mapping> mappings = new List<Mapping>();
             Mapping setting = null;
             int currentOrdinal = -1;
             // Keys are sorted as strings, which keeps all keys of one ordinal together, so a new
@@ -116,7 +116,7 @@ namespace Melreren.ActionMapDrives
                             currentOrdinal = ordinal;
                             setting = new Mapping();
                             setting.Ordinal = ordinal;
-                            Mappings.Add(setting);
+                            mappings.Add(setting);
                         }
                         // An unknown type suffix is ignored, but its ordinal still produces a
                         // Mapping with default values.
@@ -138,7 +138,7 @@ namespace Melreren.ActionMapDrives
                     }
                 }
             }
-            return Mappings.OrderBy(m => m.Ordinal).ToList();
+            return mappings.OrderBy(m => m.Ordinal).ToList();
         }
 
         public static IList<string> RegistryValueKinds =
@@ -258,8 +258,8 @@ namespace Melreren.ActionMapDrives
                     {
                         if (queryObj["DeviceID"].ToString().Equals(drive))
                         {
-                            var s = queryObj["ProviderName"];
-                            if (s != null) result = s.ToString();
+                            var providerName = queryObj["ProviderName"];
+                            if (providerName != null) result = providerName.ToString();
                         }
                     }
                 }
@@ -276,8 +276,8 @@ namespace Melreren.ActionMapDrives
             var m = new PsMetadata(Ordinal.ToString(), null);
             m[ShareNameKeyName] = ShareName;
             m[DriveNameKeyName] = DriveName;
-            m[PromptForCredentialsKeyName] = PromptForCredentials ? "1" : "0";
-            m[ReplaceExistingMappingKeyName] = ReplaceExistingMapping ? "1" : "0";
+            m[PromptForCredentialsKeyName] = PromptForCredentials ? one : zero;
+            m[ReplaceExistingMappingKeyName] = ReplaceExistingMapping ? one : zero;
             if (withHelp)
             {
                 m.HelpNameValuePairs[ShareNameKeyName] = ShareNameHelp;

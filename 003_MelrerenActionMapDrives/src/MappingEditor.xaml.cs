@@ -33,14 +33,13 @@ namespace Melreren.ActionMapDrives
             InitializeComponent();
             Drives = GetDrives();
             Validated = false;
-            Label l;
             // Items are added in the dictionary's enumeration order. GetIndexFromDriveID relies on
             // that order to turn an ID back into a combo index.
-            foreach (var d in Drives)
+            foreach (var drive in Drives)
             {
-                l = new Label();
-                l.Content = d.Value;
-                cboDriveLetter.Items.Add(l);
+                Label label = new Label();
+                label.Content = drive.Value;
+                cboDriveLetter.Items.Add(label);
             }
         }
 
@@ -51,15 +50,15 @@ namespace Melreren.ActionMapDrives
         private int GetIndexFromDriveID(string id)
         {
             int result = 0;
-            foreach (string s in Drives.Keys)
+            foreach (string driveID in Drives.Keys)
             {
-                if (s == id)
+                if (driveID == id)
                 {
                     return result;
                 }
                 result += 1;
             }
-            return (result);
+            return result;
         }
 
         /// <summary>

@@ -34,17 +34,9 @@ namespace Melreren.ActionMapDrives
 		}
 		private void btnSettingEdit_Click(object sender, RoutedEventArgs e)
 		{
-			try
-			{
-				MappingViewModel mvmNew = new MappingViewModel(Mvm);
-				MappingEditor me = new MappingEditor(mvmNew, false);
-				me.ShowDialog();
-				Mvm.SetDescription();
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			MappingEditor editor = new MappingEditor(new MappingViewModel(Mvm), false);
+			editor.ShowDialog();
+			Mvm.SetDescription();
 		}
 	}
 }

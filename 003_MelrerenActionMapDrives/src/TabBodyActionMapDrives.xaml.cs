@@ -50,10 +50,10 @@ namespace Melreren.ActionMapDrives
 			{
 				Mapping mapping = new Mapping();
 				MappingViewModel mvm = new MappingViewModel(mapping, avm);
-				MappingEditor me = new MappingEditor(mvm, true);
-				me.ShowDialog();
+				MappingEditor editor = new MappingEditor(mvm, true);
+				editor.ShowDialog();
 				// Only a mapping the editor validated becomes a row; otherwise it is dropped.
-				if (me.Validated)
+				if (editor.Validated)
 				{
 					avm.MappingLines.Add(new MappingLine(avm, mvm));
 					mvm.SetDescription();
@@ -67,7 +67,7 @@ namespace Melreren.ActionMapDrives
 		}
 		private string GetTabTitle()
 		{
-			string title = "< New mappings >";
+			string title = ActionMapDrives.NewMappingsName;
 			// Falls back to the placeholder when built without a view model or the name is empty.
 			if (avm != null && !Utilities.IsEmpty(avm.Name))
 				title = avm.Name;
@@ -76,7 +76,7 @@ namespace Melreren.ActionMapDrives
 		
 		private void txtName_GotFocus(object sender, RoutedEventArgs e)
 		{
-			if (txtName.Text == "<New Mapping>")
+			if (txtName.Text == ActionMapDrivesViewModel.NewCollectionName)
 				txtName.SelectAll();
 		}
 
@@ -90,7 +90,7 @@ namespace Melreren.ActionMapDrives
 
 		private void TabBodyControl_Loaded(object sender, RoutedEventArgs e)
 		{
-			if (avm.Name == "<New Mapping>")
+			if (avm.Name == ActionMapDrivesViewModel.NewCollectionName)
 				txtName.Focus();
 		}
 		#endregion
