@@ -43,10 +43,10 @@ namespace Melreren.ActionSetPrinter
 
             Name = "Set printer";
             Printers = new ObservableCollection<PrinterControl>();
-            // printers must be assigned before populateStackPanel runs, because populateStackPanel
+            // printers must be assigned before PopulatePrinters runs, because PopulatePrinters
             // reads its Count.
             printers = GetPrinters();
-            populateStackPanel();
+            PopulatePrinters();
         }
 
         public override string ActionName
@@ -63,9 +63,9 @@ namespace Melreren.ActionSetPrinter
         {
             // Invoke the "Add New Printer" wizard.
             Type shellAppType = Type.GetTypeFromCLSID(Guid.Parse("13709620-C279-11CE-A49E-444553540000"));
-            var app = (Shell32.IShellDispatch6)Activator.CreateInstance(shellAppType);
+            var shell = (Shell32.IShellDispatch6)Activator.CreateInstance(shellAppType);
             // Empty arguments pass no name, location or model.
-            app.FindPrinter("", "", "");
+            shell.FindPrinter("", "", "");
 
             var newPrinters = GetPrinters();
 
@@ -84,11 +84,11 @@ namespace Melreren.ActionSetPrinter
             {
                 printers = newPrinters;
                 printerName = newPrinter;
-                populateStackPanel();
+                PopulatePrinters();
             }
         }
 
-        private void populateStackPanel()
+        private void PopulatePrinters()
         {
             // Rebuilds the rows from printers. It selects printerName if listed, else the system
             // default printer, else row 0.
@@ -109,9 +109,9 @@ namespace Melreren.ActionSetPrinter
             // -1 marks no match yet. The comparison is exact and case-sensitive, and if names
             // repeat, the last match wins.
             SelectedPrinterIndex = -1;
-            foreach (string p in printers)
+            foreach (string name in printers)
             {
-                PrinterControl pc = new PrinterControl(p);
+                PrinterControl pc = new PrinterControl(name);
                 Printers.Add(pc);
                 if (pc.PrinterName == printerName )
                 {
@@ -123,7 +123,7 @@ namespace Melreren.ActionSetPrinter
 
             if (SelectedPrinterIndex == -1)
             {
-                SelectedPrinterIndex = getDefaultPrinterIndex();
+                SelectedPrinterIndex = GetDefaultPrinterIndex();
             }
         }
 
@@ -132,12 +132,12 @@ namespace Melreren.ActionSetPrinter
         /// Returns the row index of the system default printer, or 0 if it is not listed or reading
         /// it throws.
         /// </summary>
-        int getDefaultPrinterIndex()
+        int GetDefaultPrinterIndex()
         {
             try
             {
                 string defaultPrinterName = new System.Drawing.Printing.PrinterSettings().PrinterName;
-                for (int i = 0; i < Printers.Count(); i++)
+                for (int i = 0; i < Printers.Count; i++)
                 {
                     if (Printers[i].PrinterName == defaultPrinterName)
                         return i;
@@ -170,7 +170,7 @@ namespace Melreren.ActionSetPrinter
         {
             try
             {
-                // populateStackPanel always adds at least one row, so row 0 is either the
+                // PopulatePrinters always adds at least one row, so row 0 is either the
                 // placeholder or a real printer.
                 if (Printers[0].IsNoPrinters)
                 {
@@ -188,7 +188,7 @@ namespace Melreren.ActionSetPrinter
 
         protected override void SetPropertiesFromActionInfo()
         {
-            // Only records the saved name. It is matched against the rows in populateStackPanel.
+            // Only records the saved name. It is matched against the rows in PopulatePrinters.
             printerName = ActionInfo[ActionSetPrinter.PrinterKeyName];
         }
 
@@ -206,7 +206,6 @@ namespace Melreren.ActionSetPrinter
 
             // Select Printers 
             ObjectQuery printerQuery = new ObjectQuery("SELECT * FROM Win32_Printer");
-            string name = "";
 
             IList<string> printers = new List<string>();
 
@@ -218,8 +217,7 @@ namespace Melreren.ActionSetPrinter
                 {
                     // This Win32_Printer Name becomes the saved value later passed to
                     // SetDefaultPrinter.
-                    name = printer["Name"].ToString();
-                    printers.Add(name);
+                    printers.Add(printer["Name"].ToString());
                 }
             }
 

@@ -70,8 +70,7 @@ namespace Melreren.ActionSetPrinter
             {
                 // A new instance is created per call, since a WPF element can have only one
                 // parent.
-                var menuItem = new AddActionButtonSetPrinter() as System.Windows.Controls.Ribbon.RibbonMenuItem;
-                return menuItem;
+                return new AddActionButtonSetPrinter();
             }
         }
 

@@ -23,7 +23,6 @@ namespace Melreren.ActionSetPrinter
             this.avm = avm;
             DataContext = avm;
             TabTitle = "Set printer";
-            DataContext = avm;
         }
         public TabBodyActionSetPrinter()
         {
