@@ -111,10 +111,10 @@ namespace Melreren.WPF.Controls
         /// Returns each factory's own button instance and overwrites its Tag and Header, so every
         /// call hands back the same objects.
         /// </summary>
-        public static IEnumerable<System.Windows.Controls.Ribbon.RibbonMenuItem> GetAddActionButtons()
+        public static IEnumerable<RibbonMenuItem> GetAddActionButtons()
         {
-            IList<System.Windows.Controls.Ribbon.RibbonMenuItem> buttons = new List<System.Windows.Controls.Ribbon.RibbonMenuItem>();
-            System.Windows.Controls.Ribbon.RibbonMenuItem button;
+            IList<RibbonMenuItem> buttons = new List<RibbonMenuItem>();
+            RibbonMenuItem button;
             foreach(KeyValuePair<string,IActionUIFactory> kvp in instance.Factories)
             {
                 button = kvp.Value.AddActionButton;

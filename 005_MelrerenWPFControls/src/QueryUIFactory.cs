@@ -15,7 +15,7 @@ namespace Melreren.WPF.Controls
         {
             factories["QUERY.DnsSuffix"] = new QueryUIFactoryDnsSuffix();
             factories["QUERY.GatewayAddress"] = new QueryUIFactoryGatewayAddress();
-            factories["QUERY.IpAddress"] = new QueryUIFactoryIpAddess();
+            factories["QUERY.IpAddress"] = new QueryUIFactoryIpAddress();
             factories["QUERY.Ssid"] = new QueryUIFactorySsid();
         }
 

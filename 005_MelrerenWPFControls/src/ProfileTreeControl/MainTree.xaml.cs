@@ -174,9 +174,9 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
                     ActionSelected(currentAction, e);
                 }
             }
-            catch (Exception tmpex)
+            catch (Exception ex)
             {
-                Utilities.LogError("Error in event handler for SelectedItemChanged in tree", tmpex);
+                Utilities.LogError("Error in event handler for SelectedItemChanged in tree", ex);
                 //isn't really any top level place to handle an exception so just eat it here
             }
         }
@@ -204,9 +204,9 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
                 treeViewModel.ProfileMoved += new TreeViewModel.ProfileMovedHandler(treeViewModel_ProfileMoved);
                 treeViewModel.ActionMoved += new TreeViewModel.ActionMovedHandler(treeViewModel_ActionMoved);
             }
-            catch (Exception tmpex)
+            catch (Exception ex)
             {
-                Utilities.LogError("Error in event handler for Loaded in tree.", tmpex);
+                Utilities.LogError("Error in event handler for Loaded in tree.", ex);
                 //isn't really any top level place to handle an exception so just eat it here                
             }
         }

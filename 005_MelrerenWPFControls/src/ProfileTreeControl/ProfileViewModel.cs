@@ -150,7 +150,7 @@ namespace Melreren.WPF.Controls.ProfileTreeControl {
         }
 
         public ActionViewModel SelectedAction() {
-            return Actions.FirstOrDefault(a => a.IsSelected) as ActionViewModel;
+            return Actions.FirstOrDefault(a => a.IsSelected);
         }
 
         /// <summary>
@@ -194,10 +194,10 @@ namespace Melreren.WPF.Controls.ProfileTreeControl {
 
             /*** PROFILE/QUERY NODES */
 
-            foreach (ProfileQueryControl pqvm in Queries.Where(q => !Melreren.AlvaDex.Utilities.IsEmpty(q.txtQueryString.Text))) {
+            foreach (ProfileQueryControl queryControl in Queries.Where(q => !Melreren.AlvaDex.Utilities.IsEmpty(q.txtQueryString.Text))) {
                 // Only queries whose text box is not empty reach here, so blank queries are not
                 // saved.
-                ProfileInfo.Queries.Add(pqvm.Qvm.ToQueryInfo());
+                ProfileInfo.Queries.Add(queryControl.Qvm.ToQueryInfo());
             }
             /*** ACTION NODES */
             int ordinal = 0;
@@ -215,8 +215,8 @@ namespace Melreren.WPF.Controls.ProfileTreeControl {
         /// A null QueryInfo gives a new blank query. Refreshing UnusedQueries removes its type from
         /// the add list.
         /// </summary>
-        internal void AddQuery(String QueryName) {
-            QueryViewModel queryVM = QueryUIFactory.NewQueryViewModel(QueryName, this, null);
+        internal void AddQuery(String queryName) {
+            QueryViewModel queryVM = QueryUIFactory.NewQueryViewModel(queryName, this, null);
             Queries.Add(new ProfileQueryControl(queryVM));
             UnusedQueries = GetUnusedQueryTypes();
         }
@@ -249,8 +249,8 @@ namespace Melreren.WPF.Controls.ProfileTreeControl {
         private IDictionary<string, string> GetUnusedQueryTypes() {
             IDictionary<string, string> result = new Dictionary<string, string> { { "", "< Add query >" } };
             IList<String> exists = new List<String>();
-            foreach (ProfileQueryControl pqvm in Queries) {
-                exists.Add(pqvm.Qvm.QueryName);
+            foreach (ProfileQueryControl queryControl in Queries) {
+                exists.Add(queryControl.Qvm.QueryName);
             }
             IDictionary<String, String> all = QueryUIFactory.AllQueryTypes();
             foreach (KeyValuePair<String, String> nameValue in all) {
@@ -264,8 +264,8 @@ namespace Melreren.WPF.Controls.ProfileTreeControl {
         /// This applies the same rule as the add-action menu. Items that are not Controls are
         /// skipped, and each Control needs a non-null Tag.
         /// </summary>
-        public void EnableDisableAddActionButtonsFor(ItemCollection AddActionControls) {
-            foreach (Object c in AddActionControls) {
+        public void EnableDisableAddActionButtonsFor(ItemCollection addActionControls) {
+            foreach (Object c in addActionControls) {
                 Control control = c as System.Windows.Controls.Control;
                 if (control != null) { 
                     control.IsEnabled = IsActionAllowedHere(control.Tag.ToString());

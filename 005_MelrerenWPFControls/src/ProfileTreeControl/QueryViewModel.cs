@@ -62,7 +62,7 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
     {
         public QueryIpAddressViewModel(ProfileViewModel pvm, QueryInfo queryInfo) : base(pvm, queryInfo) { }
         public override string QueryName { get { return "QUERY.IpAddress"; } }
-        public override string QueryTitle { get { return QueryUIFactoryIpAddess.Title; } }
+        public override string QueryTitle { get { return QueryUIFactoryIpAddress.Title; } }
     }
 
     public class QueryGatewayAddressViewModel : QueryAddressViewModel

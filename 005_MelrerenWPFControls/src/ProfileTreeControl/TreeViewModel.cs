@@ -26,13 +26,13 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
 
         public ProfileViewModel CurrentlySelectedProfile { get; set; }
 
-        public static readonly DependencyProperty PSTreeIsDragDropPropery =
+        public static readonly DependencyProperty PSTreeIsDragDropProperty =
             DependencyProperty.Register(nameof(PSTreeIsDragDrop), typeof(bool), typeof(TreeViewModel));
 
         public bool PSTreeIsDragDrop
         {
-            get => (bool)(GetValue(PSTreeIsDragDropPropery));
-            set => SetValue(PSTreeIsDragDropPropery, value);
+            get => (bool)(GetValue(PSTreeIsDragDropProperty));
+            set => SetValue(PSTreeIsDragDropProperty, value);
         }
 
         public TreeViewModel(MainTree myTree)
@@ -63,11 +63,11 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
                 && ((ActionViewModel)dropInfo.Data).IsEnabled && ((ActionViewModel)dropInfo.TargetItem).IsEnabled
                 && dropInfo.Data != dropInfo.TargetItem)
             {
-                ActionViewModel avm1 = dropInfo.Data as ActionViewModel;
-                ActionViewModel avm2 = dropInfo.TargetItem as ActionViewModel;
+                ActionViewModel dragged = dropInfo.Data as ActionViewModel;
+                ActionViewModel target = dropInfo.TargetItem as ActionViewModel;
                 // Actions may only be reordered inside their own profile, so both items must carry
                 // the same profile Guid.
-                if (avm1.ProfileGuid == avm2.ProfileGuid)
+                if (dragged.ProfileGuid == target.ProfileGuid)
                 {
                     dropInfo.DropTargetAdorner = DropTargetAdorners.Insert;
                     dropInfo.Effects = DragDropEffects.Move;
@@ -93,14 +93,13 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
 
             if (dropInfo.Data is ActionViewModel)
             {
-                ActionViewModel avm1 = dropInfo.Data as ActionViewModel;
-                ActionViewModel avm2 = dropInfo.TargetItem as ActionViewModel;
+                ActionViewModel dragged = dropInfo.Data as ActionViewModel;
+                ActionViewModel target = dropInfo.TargetItem as ActionViewModel;
                 // The target is cast with as, so a drop whose target is not an action would fail
                 // here on a null reference.
-                if (avm1.ProfileGuid == avm2.ProfileGuid)
+                if (dragged.ProfileGuid == target.ProfileGuid)
                 {
-                    ActionViewModel avm = (ActionViewModel)dropInfo.Data;
-                    ActionMoved.Invoke(avm, dropInfo.InsertIndex, e);
+                    ActionMoved.Invoke(dragged, dropInfo.InsertIndex, e);
                 }
             }
         }

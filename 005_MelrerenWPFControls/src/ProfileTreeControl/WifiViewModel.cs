@@ -80,9 +80,9 @@ namespace Melreren.WPF.Controls.ProfileTreeControl
         /// </summary>
         public override System.Tuple<int, IList<TabBodyControl>> GetTabBodies()
         {
-            IList<TabBodyControl> TabControlList = new List<TabBodyControl>();
-            TabControlList.Add(TabBody);
-            return new System.Tuple<int, IList<TabBodyControl>>(0, TabControlList);
+            IList<TabBodyControl> tabs = new List<TabBodyControl>();
+            tabs.Add(TabBody);
+            return new System.Tuple<int, IList<TabBodyControl>>(0, tabs);
         }
 
         public WiFiInfo ToWiFiInfo()

@@ -6,7 +6,7 @@ namespace Melreren.WPF.Controls
     /// <summary>
     /// Editor factory for IP address queries, registered under "QUERY.IpAddress".
     /// </summary>
-    internal class QueryUIFactoryIpAddess : IQueryUIFactory
+    internal class QueryUIFactoryIpAddress : IQueryUIFactory
     {
         public const string Title = "IP Address";
 
