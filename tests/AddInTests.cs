@@ -62,7 +62,7 @@ namespace AlvaDex.Tests
                 collection.Profiles.Add(info);
                 Assert.True(service.Channel.SaveProfiles(collection, true, true, false, admin));
                 Configuration.OnlyConfiguration.CorporateProfiles.Clear();
-                service.Channel.RefereshConfigurationFromRegistry();
+                service.Channel.RefreshConfigurationFromRegistry();
 
                 var back = service.Channel.GetProfileCollection(admin).Profiles.Single();
                 Assert.Equal(4, back.Actions.Count);
@@ -94,7 +94,7 @@ namespace AlvaDex.Tests
                 service.Channel.UserLogout();
                 service.Channel.UserLogin(user);
                 Assert.Equal(new[] { "H:", "S:" }, names());
-                Assert.True(service.Channel.RefereshConfigurationFromRegistry());
+                Assert.True(service.Channel.RefreshConfigurationFromRegistry());
                 Assert.Equal(new[] { "H:", "S:" }, names());
             }
         }

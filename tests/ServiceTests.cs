@@ -107,7 +107,7 @@ namespace AlvaDex.Tests
                 corporate.Profiles.AddRange(new[] { office, guest });
                 Assert.True(service.Channel.SaveProfiles(corporate, true, true, false, admin));
                 Configuration.OnlyConfiguration.CorporateProfiles.Clear();
-                service.Channel.RefereshConfigurationFromRegistry();
+                service.Channel.RefreshConfigurationFromRegistry();
 
                 var all = service.Channel.GetProfileCollection(admin).Profiles;
                 Assert.Equal(new[] { "Office", "Guest" }, all.Select(p => p.ProfileName));

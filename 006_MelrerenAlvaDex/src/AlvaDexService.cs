@@ -121,23 +121,23 @@ namespace Melreren.AlvaDex
         /// </summary>
         private void CheckConnectionStatus(bool firstTime = false)
         {
-            bool newLanStaus = WiFiSwitcher.IsLanUp();
+            bool newLanStatus = WiFiSwitcher.IsLanUp();
 
             if (Configuration.OnlyConfiguration.WifiOption == WifiOptions.DisableWifi)
             {
-                if (firstTime || newLanStaus != Configuration.OnlyConfiguration.LastLanStatus)
+                if (firstTime || newLanStatus != Configuration.OnlyConfiguration.LastLanStatus)
                 {
-                    if (newLanStaus)
+                    if (newLanStatus)
                         PSNetFuncs.TurnOffWireless(Configuration.OnlyConfiguration.WifiDevices);
                     else
                         PSNetFuncs.TurnOnWireless(Configuration.OnlyConfiguration.WifiDevices);
                     
-                    Configuration.OnlyConfiguration.LastLanStatus = newLanStaus;
+                    Configuration.OnlyConfiguration.LastLanStatus = newLanStatus;
                 }
             }
             else
             {
-                if (firstTime || Configuration.OnlyConfiguration.LastLanStatus || newLanStaus) // This stops the enabling being called every time the LAN adapter comes up.
+                if (firstTime || Configuration.OnlyConfiguration.LastLanStatus || newLanStatus) // This stops the enabling being called every time the LAN adapter comes up.
                 {
                     // The id is taken atomically before the thread starts, and the mask keeps it
                     // within 1..4096.
@@ -145,7 +145,7 @@ namespace Melreren.AlvaDex
 
                     Thread thread = new Thread(() =>
                     {
-                        WiFiSwitcher.SwitchWiFi(id, newLanStaus);
+                        WiFiSwitcher.SwitchWiFi(id, newLanStatus);
                     }
                         );
                     thread.Start();

@@ -123,12 +123,11 @@ namespace Melreren.AlvaDex
                 // Goes three levels up from the service's bin\Debug to reach the directory that
                 // holds the Action* project folders.
                 path = Utilities.GetParentDirectoryName(path, 3); // Project dir 
-                DirectoryInfo dInfo = new DirectoryInfo(path); // dir
+                DirectoryInfo projectDir = new DirectoryInfo(path);
                 try
                 {
-                    DirectoryInfo[] dInfos = null;
-                    dInfos = dInfo.GetDirectories("Action*", System.IO.SearchOption.TopDirectoryOnly); //action add-in sub-dirs
-                    foreach (var d in dInfos)
+                    DirectoryInfo[] addInDirs = projectDir.GetDirectories("Action*", System.IO.SearchOption.TopDirectoryOnly);
+                    foreach (var d in addInDirs)
                     {
                         // Only Action* folders that have a bin\Debug output are used. Folders that
                         // have not been built are skipped.
@@ -169,8 +168,8 @@ namespace Melreren.AlvaDex
                     allCorpSettings.AddChild(profilesCollection);
                     allCorpSettings.AddChild(wifiData);
                     allCorpSettings.AddChild(appData);
-                    var ad = new ADSerializer();
-                    admx = ad.CreateOutput(allCorpSettings, admxFileName);
+                    var serializer = new ADSerializer();
+                    admx = serializer.CreateOutput(allCorpSettings, admxFileName);
                 }
                 catch (System.Exception ex)
                 {
@@ -213,7 +212,7 @@ namespace Melreren.AlvaDex
             {
                 try
                 {
-                    #region -  RELEASE CODE (Load add-ins from the service binary directory in Pogram Files)  ==========================================================
+                    #region -  RELEASE CODE (Load add-ins from the service binary directory in Program Files)  ==========================================================
 
                     catalog.Catalogs.Add(new DirectoryCatalog(binDir, "*.dll"));
 
@@ -229,7 +228,7 @@ namespace Melreren.AlvaDex
         }
         #endregion
 
-        #region -  LoadUSerProfiles  -
+        #region -  LoadUserProfiles  -
         public static bool LoadUserProfiles()
         {
             var rv = false;
@@ -253,10 +252,10 @@ namespace Melreren.AlvaDex
                         // User-added actions on corporate profiles are stored under the user's
                         // key, apart from the corporate profiles themselves. They are grafted back
                         // onto the corporate profiles every time user data is loaded.
-                        var acfcp = userMetadata.GetChild("ActionsForCorporateProfiles"); // We have to save corporate profiles as users because in Lite mode, users can only create or replace actions for pre-existing corporate profiles
-                        if (acfcp != null)
+                        var userActionsForCorporateProfiles = userMetadata.GetChild("ActionsForCorporateProfiles"); // We have to save corporate profiles as users because in Lite mode, users can only create or replace actions for pre-existing corporate profiles
+                        if (userActionsForCorporateProfiles != null)
                         {
-                            onlyConfiguration.AddUserActionsToCorporateProfiles(acfcp);
+                            onlyConfiguration.AddUserActionsToCorporateProfiles(userActionsForCorporateProfiles);
                         }
                         // true means user metadata was found, even if it held no profiles.
                         rv = true;
@@ -272,7 +271,6 @@ namespace Melreren.AlvaDex
                             Configuration.OnlyConfiguration.EthernetExclusionsString = ""; // We really don't want user (Lite mode) to have access to Ethernet exclusions
                             Configuration.OnlyConfiguration.EnableShowDesigner = false;
                             Configuration.OnlyConfiguration.PreloadLastUserSettings = false;
-                            CustomSetting.ListFromString(Configuration.OnlyConfiguration.EthernetExclusionsString);
                             Configuration.OnlyConfiguration.EthernetExclusionsByDescription =
                                 CustomSetting.ListFromString(Configuration.OnlyConfiguration.EthernetExclusionsString);
                         }
@@ -295,7 +293,7 @@ namespace Melreren.AlvaDex
                 onlyConfiguration.UserProfiles;
             lock (onlyConfiguration)
             {
-                PsMetadata cData = null;
+                PsMetadata profilesMetadata = null;
                 try
                 {
                     // Nothing is saved when there is no user SID, yet success stays true.
@@ -304,7 +302,7 @@ namespace Melreren.AlvaDex
                         // sid stays null in design mode, so corporate profiles go to the
                         // machine-wide location. User profiles go under the user's SID.
                         if (!designMode) sid = onlyConfiguration.UserSid;
-                        cData = onlyConfiguration.WriteProfilesCollectionToMetadata(profilesCollection, false);
+                        profilesMetadata = onlyConfiguration.WriteProfilesCollectionToMetadata(profilesCollection, false);
                         // In user mode the shadow actions are written first. Both writes must
                         // succeed for the save to report success.
                         if (!designMode)
@@ -312,7 +310,7 @@ namespace Melreren.AlvaDex
                             var shadows = onlyConfiguration.WriteShadowProfilesCollectionToMetadata();
                             success = RegistryConfigurationData.WriteMetadataToRegistry(sid, shadows);
                         }
-                        success &= RegistryConfigurationData.WriteMetadataToRegistry(sid, cData);
+                        success &= RegistryConfigurationData.WriteMetadataToRegistry(sid, profilesMetadata);
                         // Wi-Fi settings are saved with the corporate profiles only in design
                         // mode, and only if the profiles write succeeded.
                         if (designMode) 
@@ -715,7 +713,7 @@ namespace Melreren.AlvaDex
                 Settings.Collection.WiFiSettings, false);
                 if (wifiMetadata != null)
                 {
-                    wifiMetadata["WifiInterfaceNames"] = Utilities.PackArrayIntoString(WifiInterfaceNames, '\uFF00');
+                    wifiMetadata["WifiInterfaceNames"] = Utilities.PackArrayIntoString(WifiInterfaceNames, Constants.PSDelimiter);
                     RegistryConfigurationData.WriteMetadataToRegistry(null, wifiMetadata);
                 }
             }
@@ -758,7 +756,7 @@ namespace Melreren.AlvaDex
                 foreach (var name in WifiInterfaceNames)
                 {
                     if (first) first = false;
-                    else names += '\uFF00';
+                    else names += Constants.PSDelimiter;
                     names += name;
                 }
                 s["WifiInterfaceNames"] = names;
@@ -839,12 +837,12 @@ namespace Melreren.AlvaDex
                     // In Lite mode the defaults come from the user profiles, since corporate
                     // profiles are not evaluated there. Otherwise only corporate defaults are
                     // considered, and user defaults are never used.
-                    var bothCollections = Constants.LiteMode ? onlyConfiguration.UserProfiles :
+                    var defaultsCollection = Constants.LiteMode ? onlyConfiguration.UserProfiles :
                         onlyConfiguration.CorporateProfiles;
                     // Defaults are taken in stored order, without sorting by Ordinal. If no
                     // default applies either, ActiveProfile keeps its previous value.
                     foreach (Profile p in
-                             from p in bothCollections
+                             from p in defaultsCollection
                              where p.IsDefaultProfile
                              select p)
                     {
@@ -895,7 +893,7 @@ namespace Melreren.AlvaDex
             // Existing user actions are stripped first, so reloading replaces them instead of
             // adding duplicates. This happens even when actions is null, which leaves the
             // corporate profiles with no user actions.
-            removeUserActionsFromCorporateProfiles();
+            RemoveUserActionsFromCorporateProfiles();
             if (actions != null)
             {
                 Profile profile;
@@ -962,7 +960,7 @@ namespace Melreren.AlvaDex
         #region GetProfilesFromProfilesMetadata  -
         private List<Profile> GetProfilesFromProfilesMetadata(PsMetadata profiles, bool isUserProfile)
         {
-            List<Profile> variableProfiles = new List<Profile>();
+            List<Profile> loadedProfiles = new List<Profile>();
 
             foreach (KeyValuePair<string, PsMetadata> pair in profiles.GetChildren())
             {
@@ -970,9 +968,9 @@ namespace Melreren.AlvaDex
                 // Profiles that are disabled, or whose Ordinal is -1, are dropped at load time, so
                 // they never take part in profile checks or in saves.
                 if (p.IsEnabled && p.Ordinal != -1) // Don't chuck in dud Profiles or *any* disabled profiles
-                    variableProfiles.Add(p);
+                    loadedProfiles.Add(p);
             }
-            return variableProfiles;
+            return loadedProfiles;
         }
         #endregion
 
@@ -1025,19 +1023,19 @@ namespace Melreren.AlvaDex
         #region -  LoadCorporate  -
         private bool LoadCorporate(bool atStartUp)
         {
-            PsMetadata corpMetData = null;
+            PsMetadata corporateMetadata = null;
 
             CorporateProfiles.Clear();
-            corpMetData = RegistryConfigurationData.GetCorporateMetaDataFromRegistry();
-            if (corpMetData != null)
+            corporateMetadata = RegistryConfigurationData.GetCorporateMetaDataFromRegistry();
+            if (corporateMetadata != null)
             {
-                AllowAdminMode = corpMetData["AllowAdminMode"] == "1";
+                AllowAdminMode = corporateMetadata["AllowAdminMode"] == "1";
                 // Wi-Fi, application and local settings are read only at startup. Later refreshes
                 // reload just AllowAdminMode and the corporate profiles.
                 if (atStartUp)
                 {
                     UsingPreviousUserDetails = false;
-                    var wifi = corpMetData.GetChild("WiFi");
+                    var wifi = corporateMetadata.GetChild("WiFi");
                     if (wifi != null)
                     {
                         int option = 0;
@@ -1059,7 +1057,7 @@ namespace Melreren.AlvaDex
                                 // Interface names are stored as one string joined with U+FF00.
                                 // Names are added on top of existing ones with no duplicate check,
                                 // so startup is expected to run once.
-                                foreach (var name in names.Split('\uFF00'))
+                                foreach (var name in names.Split(Constants.PSDelimiter))
                                 {
                                     WifiInterfaceNames.Add(name);
                                 }
@@ -1068,7 +1066,7 @@ namespace Melreren.AlvaDex
                         catch (Exception) { }
                     }
 
-                    var app = corpMetData.GetChild("ApplicationSettings");
+                    var app = corporateMetadata.GetChild("ApplicationSettings");
                     if (app == null)
                     {
                         Configuration.OnlyConfiguration.EthernetExclusionsString = ""; // Default is none
@@ -1097,10 +1095,9 @@ namespace Melreren.AlvaDex
                     }
                     // The exclusion string is parsed into the list that the rest of the code uses.
                     // The string field itself is only a serialised form.
-                    CustomSetting.ListFromString(Configuration.OnlyConfiguration.EthernetExclusionsString);
                     OnlyConfiguration.EthernetExclusionsByDescription = CustomSetting.ListFromString(Configuration.OnlyConfiguration.EthernetExclusionsString);
 
-                    var local = corpMetData.GetChild("LocalSettings");
+                    var local = corporateMetadata.GetChild("LocalSettings");
                     if (local != null)
                     {
                         LastADMXExportPath = local["LastADMXExportPath"];
@@ -1108,7 +1105,7 @@ namespace Melreren.AlvaDex
                 }
                 else UsingPreviousUserDetails = false;
 
-                var profiles = corpMetData.GetChild("Profiles");
+                var profiles = corporateMetadata.GetChild("Profiles");
                 // When no Profiles node exists, CorporateProfiles stays empty because of the Clear
                 // above.
                 if (profiles != null)
@@ -1119,7 +1116,7 @@ namespace Melreren.AlvaDex
             }
             // Returns whether any corporate metadata was found at all. It does not report whether
             // any profiles were loaded.
-            return (corpMetData != null);
+            return (corporateMetadata != null);
         }
         #endregion
 
@@ -1136,16 +1133,16 @@ namespace Melreren.AlvaDex
                     // Each check stamps a fresh id, and the checks after it go ahead only while
                     // that id is still the latest. A check that has been overtaken by a newer one
                     // gives up instead of applying a profile from stale connection data.
-                    var newNCheckId = Guid.NewGuid().ToString();
-                    LatestNetworkCheckId = newNCheckId;
+                    var checkId = Guid.NewGuid().ToString();
+                    LatestNetworkCheckId = checkId;
                     IList<PSConnection> connections = null;
-                    if (LatestNetworkCheckId == newNCheckId)
+                    if (LatestNetworkCheckId == checkId)
                     {
                         connections = PSConnection.GetUpConnectionInfo();
                         // Getting the live connections can take a while, so the id is tested again
                         // after the call. If another check started meanwhile, this one skips the
                         // profile evaluation.
-                        if (LatestNetworkCheckId == newNCheckId)
+                        if (LatestNetworkCheckId == checkId)
                         {
                             CheckNetworkProfile(connections, forceActions);
                         }
@@ -1158,8 +1155,8 @@ namespace Melreren.AlvaDex
         }
         #endregion
 
-        #region -  removeUserActionsFromCorporateProfiles  -
-        private void removeUserActionsFromCorporateProfiles()
+        #region -  RemoveUserActionsFromCorporateProfiles  -
+        private void RemoveUserActionsFromCorporateProfiles()
         {
             foreach (Profile p in onlyConfiguration.CorporateProfiles)
             {

@@ -22,7 +22,7 @@ namespace Melreren.AlvaDex
             // exclusions are separated by the '\uFF00' character.
             if (!Utilities.IsEmpty(exclusionString))
             {
-                foreach (string exclusionPathname in exclusionString.Split('\uFF00'))
+                foreach (string exclusionPathname in exclusionString.Split(Constants.PSDelimiter))
                 {
                     CustomSetting newCustomSetting = new CustomSetting();
                     newCustomSetting.Description = exclusionPathname;
@@ -42,7 +42,7 @@ namespace Melreren.AlvaDex
                 {
                     // The separator goes only between entries, never before the first or after the
                     // last.
-                    sb.Append('\uFF00');
+                    sb.Append(Constants.PSDelimiter);
                 }
                 sb.Append(exclusionsList[i].Description);
             }

@@ -36,11 +36,12 @@ namespace Melreren.AlvaDex
         ProfileSummaryInfo GetCurrentProfileSummaryInfo(UserInfo info);
 
         /// <summary>
-        /// userProfiles picks user or admin profiles; saveToRegistry also writes them to the
-        /// registry; the last flag asks for active profile detection after saving.
+        /// designMode picks the corporate profiles rather than the user's; saveToRegistry also
+        /// writes them to the registry; detectActiveProfile asks for active profile detection
+        /// after saving.
         /// </summary>
         [OperationContract]
-        bool SaveProfiles(ProfileCollection profileCollection, bool userProfiles, bool saveToRegistry, bool DetectActiveProfile, UserInfo userInfo);
+        bool SaveProfiles(ProfileCollection profileCollection, bool designMode, bool saveToRegistry, bool detectActiveProfile, UserInfo userInfo);
 
         [OperationContract]
         ProfileSummaryInfo EvaluateProfile(UserInfo userInfo);
@@ -52,16 +53,16 @@ namespace Melreren.AlvaDex
         Settings GetLocalSettings(UserInfo userInfo);
 
         /// <summary>
-        /// SaveToRegistry also writes the settings to the registry.
+        /// saveToRegistry also writes the settings to the registry.
         /// </summary>
         [OperationContract]
-        bool SaveSettings(Settings settings, UserInfo userInfo, bool SaveToRegistry);
+        bool SaveSettings(Settings settings, UserInfo userInfo, bool saveToRegistry);
 
         [OperationContract]
         string ExportToAdmx(string admxFilename);
 
         [OperationContract]
-        bool RefereshConfigurationFromRegistry();
+        bool RefreshConfigurationFromRegistry();
 
         /// <summary>
         /// Runs one action; RunActions runs every action of the given profile.

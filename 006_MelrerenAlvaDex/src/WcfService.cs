@@ -205,13 +205,13 @@ namespace Melreren.AlvaDex
 
         public ProfileCollection GetProfileCollection(UserInfo userInfo)
         {
-            ProfileCollection col = null;
+            ProfileCollection collection = null;
             lock (Configuration.OnlyConfiguration)
             {
                 CheckLoggedInUser(userInfo);
-                col = Configuration.OnlyConfiguration.GetAllProfiles();
+                collection = Configuration.OnlyConfiguration.GetAllProfiles();
             }
-            return col;
+            return collection;
         }
 
         private static void PackOrdinals(IDictionary<string, Profile> dict, int removedOrdinal)
@@ -222,7 +222,7 @@ namespace Melreren.AlvaDex
             }
         }
 
-        public bool SaveProfiles(ProfileCollection profileCollection, bool designMode, bool saveToRegistry, bool DetectActiveProfile, UserInfo userInfo)
+        public bool SaveProfiles(ProfileCollection profileCollection, bool designMode, bool saveToRegistry, bool detectActiveProfile, UserInfo userInfo)
         {
             bool result = true;
             List<Profile> userProfiles = Configuration.OnlyConfiguration.UserProfiles;
@@ -247,7 +247,7 @@ namespace Melreren.AlvaDex
                             }
 
                             if (saveToRegistry) { result = Configuration.SaveConfigurationToRegistry(designMode); }
-                            if (DetectActiveProfile) { EvaluateProfile(userInfo); }
+                            if (detectActiveProfile) { EvaluateProfile(userInfo); }
                         }
                     }
                 } catch (Exception ex)
@@ -301,7 +301,7 @@ namespace Melreren.AlvaDex
             return result;
         }
 
-        public bool SaveSettings(Settings settings, UserInfo userInfo, bool SaveToRegistry)
+        public bool SaveSettings(Settings settings, UserInfo userInfo, bool saveToRegistry)
         {
             bool result = false;
             try
@@ -309,7 +309,7 @@ namespace Melreren.AlvaDex
                 lock (Configuration.OnlyConfiguration)
                 {
                     CheckLoggedInUser(userInfo);
-                    if (SaveToRegistry) { Configuration.OnlyConfiguration.SaveSettingsToRegistry(settings); }
+                    if (saveToRegistry) { Configuration.OnlyConfiguration.SaveSettingsToRegistry(settings); }
                 }
                 result = true;
             }
@@ -335,7 +335,7 @@ namespace Melreren.AlvaDex
             return result;
         }
 
-        bool IWcfService.RefereshConfigurationFromRegistry()
+        bool IWcfService.RefreshConfigurationFromRegistry()
         {
             return Configuration.RefreshConfigurationFromRegistry();
         }

@@ -257,7 +257,7 @@ namespace Melreren.AlvaDexClient
                 {
                     try
                     {
-                        OnlyConfig.service.RefereshConfigurationFromRegistry();
+                        OnlyConfig.service.RefreshConfigurationFromRegistry();
                     }
                     catch (Exception ex)
                     {

@@ -19,17 +19,17 @@ namespace Melreren.AlvaDexClient.PsService
         public ProfileCollection GetProfileCollection(UserInfo userInfo) { return Channel.GetProfileCollection(userInfo); }
         public ProfileSummaryInfo GetCurrentProfileSummaryInfo(UserInfo info) { return Channel.GetCurrentProfileSummaryInfo(info); }
 
-        public bool SaveProfiles(ProfileCollection profileCollection, bool userProfiles, bool saveToRegistry, bool DetectActiveProfile, UserInfo userInfo)
+        public bool SaveProfiles(ProfileCollection profileCollection, bool designMode, bool saveToRegistry, bool detectActiveProfile, UserInfo userInfo)
         {
-            return Channel.SaveProfiles(profileCollection, userProfiles, saveToRegistry, DetectActiveProfile, userInfo);
+            return Channel.SaveProfiles(profileCollection, designMode, saveToRegistry, detectActiveProfile, userInfo);
         }
 
         public ProfileSummaryInfo EvaluateProfile(UserInfo userInfo) { return Channel.EvaluateProfile(userInfo); }
         public Settings GetSettings(UserInfo userInfo) { return Channel.GetSettings(userInfo); }
         public Settings GetLocalSettings(UserInfo userInfo) { return Channel.GetLocalSettings(userInfo); }
-        public bool SaveSettings(Settings settings, UserInfo userInfo, bool SaveToRegistry) { return Channel.SaveSettings(settings, userInfo, SaveToRegistry); }
+        public bool SaveSettings(Settings settings, UserInfo userInfo, bool saveToRegistry) { return Channel.SaveSettings(settings, userInfo, saveToRegistry); }
         public string ExportToAdmx(string admxFilename) { return Channel.ExportToAdmx(admxFilename); }
-        public bool RefereshConfigurationFromRegistry() { return Channel.RefereshConfigurationFromRegistry(); }
+        public bool RefreshConfigurationFromRegistry() { return Channel.RefreshConfigurationFromRegistry(); }
         public bool RunAction(ActionInfo actionInfo, UserInfo userInfo) { return Channel.RunAction(actionInfo, userInfo); }
         public bool RunActions(ProfileInfo profileInfo, UserInfo userInfo) { return Channel.RunActions(profileInfo, userInfo); }
     }
