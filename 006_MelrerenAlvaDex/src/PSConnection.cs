@@ -16,7 +16,7 @@ namespace Melreren.AlvaDex
         public string Id { get; set; }
         public string Name { get; set; }
         public bool IsReceiveOnly { get; set; }
-        public long speed { get; set; }
+        public long Speed { get; set; }
         public bool SupportsMulticast { get; set; }
         public NetworkInterfaceType NetworkInterfaceType { get; set; }
         public OperationalStatus OperationalStatus { get; set; }
@@ -26,7 +26,7 @@ namespace Melreren.AlvaDex
         public string DnsSuffix { get; set; }
         public bool IsDnsEnabled { get; set; }
         public bool IsDynamicDnsEnabled { get; set; }
-        public IPv6InterfaceProperties ipV6Properties { get; set; }
+        public IPv6InterfaceProperties IPv6Properties { get; set; }
         public MulticastIPAddressInformationCollection MulticastAddresses { get; set; }
         public UnicastIPAddressInformationCollection UnicastAddresses { get; set; }
         public IPAddressCollection WinsServersAddresses { get; set; }
@@ -49,8 +49,7 @@ namespace Melreren.AlvaDex
             {
                 connection = pair.Value;
 
-                // Compares the enum's name, so it matches only OperationalStatus.Up.
-                if (connection.OperationalStatus.ToString() == "Up")
+                if (connection.OperationalStatus == OperationalStatus.Up)
                 {
                     upConnections.Add(pair.Value);
                 }
@@ -82,27 +81,24 @@ namespace Melreren.AlvaDex
                 /*
                  * Use the XP COM Api to raise/disconnect a connection
                  */
-                object _netSharingManagerObject = Activator.CreateInstance(
+                INetSharingManager netSharingManager = (INetSharingManager)Activator.CreateInstance(
                     Type.GetTypeFromCLSID(new Guid("5C63C1AD-3956-4FF8-8486-40034758315B")));
+                INetSharingEveryConnectionCollection everyConnectionCollection =
+                                                     netSharingManager.EnumEveryConnection;
+                INetConnection netConnection;
+                INetConnectionProps netConnectionProps;
 
-                INetSharingManager _NetSharingManager =
-                                   (INetSharingManager)_netSharingManagerObject;
-                INetSharingEveryConnectionCollection _everyConnectionCollection =
-                                                     _NetSharingManager.EnumEveryConnection;
-                INetConnection _NetConnection;
-                INetConnectionProps _NetConnectionProps;
-
-                foreach (object connection in _everyConnectionCollection)
+                foreach (object connection in everyConnectionCollection)
                 {
-                    _NetConnection = (INetConnection)connection;
+                    netConnection = (INetConnection)connection;
 
                     //Get the properties of the adapter. This will return the properties of every listed adapter on the host, which will be matched subsequently to the required adapter's properties.
-                    _NetConnectionProps = _NetSharingManager[_NetConnection];
+                    netConnectionProps = netSharingManager[netConnection];
 
                     //Matching the properties of the adapters.
-                    if (_NetConnectionProps.Guid == this.Id)
+                    if (netConnectionProps.Guid == this.Id)
                     {
-                        _NetConnection.Connect();
+                        netConnection.Connect();
                     }
                 }
             }
@@ -116,27 +112,24 @@ namespace Melreren.AlvaDex
                 /*
                  * Use the XP COM Api to raise/disconnect a connection
                  */
-                object _netSharingManagerObject = Activator.CreateInstance(
+                INetSharingManager netSharingManager = (INetSharingManager)Activator.CreateInstance(
                     Type.GetTypeFromCLSID(new Guid("5C63C1AD-3956-4FF8-8486-40034758315B")));
+                INetSharingEveryConnectionCollection everyConnectionCollection =
+                                                     netSharingManager.EnumEveryConnection;
+                INetConnection netConnection;
+                INetConnectionProps netConnectionProps;
 
-                INetSharingManager _NetSharingManager =
-                                   (INetSharingManager)_netSharingManagerObject;
-                INetSharingEveryConnectionCollection _everyConnectionCollection =
-                                                     _NetSharingManager.EnumEveryConnection;
-                INetConnection _NetConnection;
-                INetConnectionProps _NetConnectionProps;
-
-                foreach (object connection in _everyConnectionCollection)
+                foreach (object connection in everyConnectionCollection)
                 {
-                    _NetConnection = (INetConnection)connection;
+                    netConnection = (INetConnection)connection;
 
                     //Get a handle on the properties of the adapter. This will return a handle for every listed adapter, which will later stand for the required adapter's handle.
-                    _NetConnectionProps = _NetSharingManager[_NetConnection];
+                    netConnectionProps = netSharingManager[netConnection];
 
                     //Matching the properties of the adapters.
-                    if (_NetConnectionProps.Guid == this.Id)
+                    if (netConnectionProps.Guid == this.Id)
                     {
-                        _NetConnection.Disconnect();
+                        netConnection.Disconnect();
                     }
                 }
             }
@@ -183,8 +176,8 @@ namespace Melreren.AlvaDex
             }
             this.SSID = null;
 
-            if (adapter.NetworkInterfaceType.ToString() == "Wireless80211" &&
-                 adapter.OperationalStatus.ToString() == "Up")
+            if (adapter.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 &&
+                 adapter.OperationalStatus == OperationalStatus.Up)
             {
                 // For an up wireless adapter the SSID is that of the network its Wi-Fi interface
                 // is connected to; in every other case it stays null.
@@ -196,7 +189,7 @@ namespace Melreren.AlvaDex
             this.OperationalStatus = adapter.OperationalStatus;
             this.AdapterDescription = adapter.Description;
             this.IsReceiveOnly = adapter.IsReceiveOnly;
-            this.speed = adapter.Speed;
+            this.Speed = adapter.Speed;
             this.SupportsMulticast = adapter.SupportsMulticast;
 
             IPInterfaceProperties ipProperties = adapter.GetIPProperties();
@@ -217,7 +210,7 @@ namespace Melreren.AlvaDex
             * Returns a list of all Network interface cards present on the computer.
             * Ref: http://msdn.microsoft.com/en-us/library/system.net.networkinformation.networkinterface.getallnetworkinterfaces.aspx
             */
-            IDictionary<string, PSConnection> rslt = new Dictionary<string, PSConnection>();
+            IDictionary<string, PSConnection> result = new Dictionary<string, PSConnection>();
 
             NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
             PSConnection conInfo;
@@ -228,10 +221,10 @@ namespace Melreren.AlvaDex
                 conInfo.SetAdapterDetails(adapter, true);
                 // Keyed by adapter ID; an adapter reporting a duplicate ID replaces the earlier
                 // entry.
-                rslt[conInfo.Id] = conInfo;
+                result[conInfo.Id] = conInfo;
             }
 
-            return rslt;
+            return result;
         }
 
         #endregion

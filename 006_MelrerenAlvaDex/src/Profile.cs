@@ -67,7 +67,6 @@ namespace Melreren.AlvaDex
             
 
             Ordinal = info.Ordinal;
-            ProfileName = info.ProfileName;
 
             //-----------------------------
 
@@ -160,11 +159,11 @@ namespace Melreren.AlvaDex
 
                     // Children are told apart only by name prefix; nodes with neither prefix are
                     // ignored.
-                    if (item.Key.StartsWith("ACTION.", StringComparison.OrdinalIgnoreCase))
+                    if (item.Key.StartsWith(Constants.ActionKeynamePrefix, StringComparison.OrdinalIgnoreCase))
                     {
                         AddActionFromMetadata(nodeName, nodeMetadata);
                     }
-                    else if (item.Key.StartsWith("QUERY.", StringComparison.OrdinalIgnoreCase))
+                    else if (item.Key.StartsWith(Constants.QueryKeynamePrefix, StringComparison.OrdinalIgnoreCase))
                     {
                         query = activeConfiguration.CreateQueryObject(item.Key, item.Value);
                         if (query != null)
@@ -302,9 +301,7 @@ namespace Melreren.AlvaDex
 
         public ProfileSummaryInfo GetProfileSummaryInfo()
         {
-            ProfileSummaryInfo summaryInfo = null;
-
-            summaryInfo = new ProfileSummaryInfo();
+            ProfileSummaryInfo summaryInfo = new ProfileSummaryInfo();
             summaryInfo.Guid = ID;
             summaryInfo.Name = ProfileName;
             // Compared by reference, so a copy with the same ID does not count as current.
@@ -319,38 +316,36 @@ namespace Melreren.AlvaDex
 
         public ProfileInfo ToProfileInfo()
         {
-            ProfileInfo rslt = new ProfileInfo();
-            rslt.ProfileName = ProfileName;
-            rslt.ID = ID;
-            rslt.Ordinal = Ordinal;
-            rslt.IsDefaultProfile = IsDefaultProfile;
-            rslt.IsUserProfile = IsUserProfile;
+            ProfileInfo result = new ProfileInfo();
+            result.ProfileName = ProfileName;
+            result.ID = ID;
+            result.Ordinal = Ordinal;
+            result.IsDefaultProfile = IsDefaultProfile;
+            result.IsUserProfile = IsUserProfile;
 
             foreach (var action in Actions)
             {
-                rslt.Actions.Add(action.ToActionInfo());
+                result.Actions.Add(action.ToActionInfo());
             }
 
             foreach (var query in Queries)
             {
-                rslt.Queries.Add(query.ToQueryInfo());
+                result.Queries.Add(query.ToQueryInfo());
             }
 
-            return rslt;
+            return result;
         }
 
         public ProfileSummaryInfo ToSummaryInfo()
         {
-            ProfileSummaryInfo rslt = new ProfileSummaryInfo();
-            // The second construction replaces the first; IsCurrentProfile is left false here,
-            // unlike GetProfileSummaryInfo.
-            rslt = new ProfileSummaryInfo();
-            rslt.Guid = ID;
-            rslt.IsDefaultProfile = IsDefaultProfile;
-            rslt.IsUserProfile = IsUserProfile;
-            rslt.Name = ProfileName;
+            // IsCurrentProfile is left false here, unlike GetProfileSummaryInfo.
+            ProfileSummaryInfo result = new ProfileSummaryInfo();
+            result.Guid = ID;
+            result.IsDefaultProfile = IsDefaultProfile;
+            result.IsUserProfile = IsUserProfile;
+            result.Name = ProfileName;
 
-            return rslt;
+            return result;
         }
 
         #endregion

@@ -6,7 +6,7 @@ namespace Melreren.AlvaDex
 {
     /// <summary>
     /// A base class which represents a Policy Server Action of any ActionType
-    /// This generally involves representing metadata anda  file (or db) action.
+    /// This generally involves representing metadata and a file (or db) action.
     /// </summary>
     public abstract class PsAction
     {
@@ -66,7 +66,7 @@ namespace Melreren.AlvaDex
 
         /// <summary>
         /// The display order of the action.
-        /// ke is "Ordinal"
+        /// key is "Ordinal"
         /// </summary>
         public int Ordinal { get; set; }
 

@@ -18,13 +18,13 @@ namespace Melreren.AlvaDex
 
         #region Constructors
 
-        public PsMetadata(string _name = "", string _helpString = null)
+        public PsMetadata(string name = "", string helpString = null)
         {
-            Name = _name;
+            Name = name;
             nameValuePairs = new Dictionary<string, string>();
             children = new Dictionary<string, PsMetadata>(StringComparer.OrdinalIgnoreCase);
             HelpNameValuePairs = new Dictionary<string, string>();
-            HelpString = _helpString;
+            HelpString = helpString;
         }
 
         public override string ToString()
@@ -40,21 +40,21 @@ namespace Melreren.AlvaDex
         {
             get
             {
-                string rslt;
+                string result;
 
                 // Missing keys and null values both read as "", so callers cannot tell an absent
                 // key from an empty value.
-                if (!nameValuePairs.TryGetValue(index, out rslt))
+                if (!nameValuePairs.TryGetValue(index, out result))
                 {
-                    rslt = "";
+                    result = "";
                 }
 
-                if (rslt == null || rslt == null)
+                if (result == null)
                 {
-                    rslt = "";
+                    result = "";
                 }
 
-                return rslt;
+                return result;
             }
 
             set
@@ -72,14 +72,14 @@ namespace Melreren.AlvaDex
 
         public PsMetadata GetChild(string name)
         {
-            PsMetadata rslt;
+            PsMetadata result;
 
-            if (!children.TryGetValue(name, out rslt))
+            if (!children.TryGetValue(name, out result))
             {
-                rslt = null;
+                result = null;
             }
 
-            return rslt;
+            return result;
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Melreren.AlvaDex
 
         public IDictionary<string, Tuple<string, string>> GetNameValuePairsWithHelp()
         {
-            IDictionary<string, Tuple<string, string>> rslt = new Dictionary<string, Tuple<string, string>>();
+            IDictionary<string, Tuple<string, string>> result = new Dictionary<string, Tuple<string, string>>();
 
             string key, value, help;
 
@@ -114,10 +114,10 @@ namespace Melreren.AlvaDex
                     help = "";
                 }
 
-                rslt[key] = new Tuple<string,string>(value, help);
+                result[key] = new Tuple<string,string>(value, help);
             }
 
-            return rslt;
+            return result;
         }
 
         #endregion

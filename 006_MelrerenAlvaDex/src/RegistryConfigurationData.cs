@@ -220,23 +220,15 @@ namespace Melreren.AlvaDex
                                     melrerenKey.ToString()));
                                 else
                                 {
-                                    try
-                                    {
-                                        string name = metadata.Name;
-                                        // The node's subtree is deleted before rewriting, so
-                                        // values or children removed from metadata do not survive.
-                                        // Passing false means an absent subtree is not an error.
-                                        // Exceptions reach the outer catch, which logs and returns
-                                        // false; if the write fails after the delete, the node is
-                                        // left missing or partial.
-                                        appKey.DeleteSubKeyTree(name, false);
+                                    // The node's subtree is deleted before rewriting, so
+                                    // values or children removed from metadata do not survive.
+                                    // Passing false means an absent subtree is not an error.
+                                    // Exceptions reach the outer catch, which logs and returns
+                                    // false; if the write fails after the delete, the node is
+                                    // left missing or partial.
+                                    appKey.DeleteSubKeyTree(metadata.Name, false);
 
-                                        retVal = WriteTreeTo(appKey, metadata);
-                                    }
-                                    catch(Exception e)
-                                    {
-                                        throw;
-                                    }
+                                    retVal = WriteTreeTo(appKey, metadata);
                                 }
                             }
                     }
@@ -325,13 +317,13 @@ namespace Melreren.AlvaDex
             foreach (string name in nodeKey.GetValueNames())
             {
                 string val = nodeKey.GetValue(name).ToString();
-                retVal[name] = unescape(val);
+                retVal[name] = Unescape(val);
             }
 
             return retVal;
         }
 
-        private static string unescape(string escapedString)
+        private static string Unescape(string escapedString)
         {
             // Text that is not valid escaped input, such as a value entered by hand ending in a
             // backslash, is returned unchanged rather than failing the whole read.

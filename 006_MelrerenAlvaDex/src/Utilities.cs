@@ -69,7 +69,7 @@ namespace Melreren.AlvaDex
 
         public static bool ShowYesNoDialogue(string message)
         {
-            return MessageBox.Show(message, "Melreren Network Profile Manager", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+            return MessageBox.Show(message, Constants.FormCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
         }
 
         public static bool? ShowYesNoCancelDialogue(string message)
@@ -77,7 +77,7 @@ namespace Melreren.AlvaDex
             // Stays null for Cancel, and also when the box is closed, since that also returns
             // Cancel.
             bool? result = null;
-            DialogResult dr = MessageBox.Show(message, "Melreren Network Profile Manager", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+            DialogResult dr = MessageBox.Show(message, Constants.FormCaption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
             if (dr == DialogResult.Yes)
             {
                 result = true;
@@ -92,7 +92,7 @@ namespace Melreren.AlvaDex
 
         private static void ShowMessage(string message, MessageBoxIcon icon)
         {
-            MessageBox.Show(message, "Melreren Network Profile Manager", MessageBoxButtons.OK, icon);
+            MessageBox.Show(message, Constants.FormCaption, MessageBoxButtons.OK, icon);
         }
 
         private static void AddMessageToLog(string message, EventLogEntryType messageType)
@@ -102,7 +102,7 @@ namespace Melreren.AlvaDex
             {
                 // Code adapted from http://support.microsoft.com/kb/329291
                 const string applicationLog = "Application";
-                const string applicationSourceName = "PSNetProfileManager";
+                const string applicationSourceName = Constants.ApplicationNameForErrorLog;
                 // Need to run 'EventLog.CreateEventSource' if the source name does not exist in the log.
                 // Running this will throw a security exception if run by a non-administrator user.
                 if (!EventLog.SourceExists(applicationSourceName))
@@ -110,8 +110,6 @@ namespace Melreren.AlvaDex
                     EventLog.CreateEventSource(applicationSourceName, applicationLog);
                 }
 
-                EventLog eventLog = new EventLog(applicationSourceName);
-                eventLog.Source = applicationSourceName;
                 EventLog.WriteEntry(applicationSourceName, message, messageType);
             }
             catch (Exception)
@@ -245,8 +243,8 @@ namespace Melreren.AlvaDex
                 if ((colon = stringToSplit.IndexOf(':')) != -1)
                 {
                     url = stringToSplit.Substring(0, colon);
-                    var p = stringToSplit.Substring(colon + 1);
-                    if (!int.TryParse(p, out port))
+                    var portText = stringToSplit.Substring(colon + 1);
+                    if (!int.TryParse(portText, out port))
                     {
                         port = defaultPort;
                     }

@@ -9,7 +9,7 @@ namespace Melreren.AlvaDex
     public static class WiFiSwitcher
     {
         static bool WifiBroken = false;
-        static int eventID = -1;
+        static int runningEventId = -1;
 
         public enum Switching
         {
@@ -20,7 +20,7 @@ namespace Melreren.AlvaDex
         public static IList<string> GetWlanInterfaceNames()
         {
             IList<string> result = new List<string>();
-            foreach (WlanClient.WlanInterface wlanInterface in getWifiInterfaces())
+            foreach (WlanClient.WlanInterface wlanInterface in GetWifiInterfaces())
             {
                 result.Add(wlanInterface.InterfaceDescription);
             }
@@ -32,7 +32,7 @@ namespace Melreren.AlvaDex
         /// </summary>
         static void WaitForExistingOperationToFinish(int eventId)
         {
-            while (System.Threading.Interlocked.CompareExchange(ref eventID, eventId, -1) != -1)
+            while (System.Threading.Interlocked.CompareExchange(ref runningEventId, eventId, -1) != -1)
             {
                 System.Threading.Thread.Sleep(100);
             }
@@ -43,20 +43,20 @@ namespace Melreren.AlvaDex
         {
             WaitForExistingOperationToFinish(eventId);
 
-            Switching updown = isLanUp ? Switching.Disconnect : Switching.Connect;
+            Switching switching = isLanUp ? Switching.Disconnect : Switching.Connect;
             try
             {
                 string managedSsid = Configuration.OnlyConfiguration.WifiOption == WifiOptions.DisconnectAll ? Configuration.OnlyConfiguration.LastKnownSsid : Configuration.OnlyConfiguration.ManagedWifiSsid;
-                if (updown == Switching.Connect)
+                if (switching == Switching.Connect)
                 {
                     if ((Configuration.OnlyConfiguration.WifiOption == WifiOptions.DisconnectAll || Configuration.OnlyConfiguration.WifiOption == WifiOptions.SSIDToManage) && !Utilities.IsEmpty(managedSsid))
                     {
-                        foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces())
+                        foreach (WlanClient.WlanInterface wlanIface in GetWifiInterfaces())
                         {
-                            var wlaniface = wlanIface.GetAvailableNetworkList(0);
-                            if (wlaniface != null)
+                            var networks = wlanIface.GetAvailableNetworkList(0);
+                            if (networks != null)
                             {
-                                foreach (NativeWifi.Wlan.WlanAvailableNetwork network in wlaniface)
+                                foreach (NativeWifi.Wlan.WlanAvailableNetwork network in networks)
                                 {
                                     string ssid = network.dot11Ssid.ToSsidString();
                                     if (ssid == managedSsid)
@@ -92,12 +92,12 @@ namespace Melreren.AlvaDex
                     bool isDisconnectAll = (Configuration.OnlyConfiguration.WifiOption == WifiOptions.DisconnectAll);
                     if (isDisconnectAll || (Configuration.OnlyConfiguration.WifiOption == WifiOptions.SSIDToManage && !Utilities.IsEmpty(Configuration.OnlyConfiguration.ManagedWifiSsid)))
                     {
-                        foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces())
+                        foreach (WlanClient.WlanInterface wlanIface in GetWifiInterfaces())
                         {
-                            var wlaniface = wlanIface.GetAvailableNetworkList(0);
-                            if (wlaniface != null)
+                            var networks = wlanIface.GetAvailableNetworkList(0);
+                            if (networks != null)
                             {
-                                foreach (NativeWifi.Wlan.WlanAvailableNetwork network in wlaniface)
+                                foreach (NativeWifi.Wlan.WlanAvailableNetwork network in networks)
                                 {
                                     string ssid = network.dot11Ssid.ToSsidString();
                                     if (isDisconnectAll || ssid == managedSsid)
@@ -124,7 +124,7 @@ namespace Melreren.AlvaDex
                 {
                 }
 
-                eventID = -1;
+                runningEventId = -1;
             }
         }
 
@@ -136,7 +136,7 @@ namespace Melreren.AlvaDex
             foreach (KeyValuePair<string, PSConnection> pair in connections)
             {
                 PSConnection connection = pair.Value;
-                if (((object)connection.NetworkInterfaceType).ToString() == "Ethernet" && ((object)connection.OperationalStatus).ToString() == "Up" && !Utilities.IsEmpty(connection.DnsSuffix.Trim()) && !IsConnectionExcluded(connection))
+                if (connection.NetworkInterfaceType == NetworkInterfaceType.Ethernet && connection.OperationalStatus == OperationalStatus.Up && !Utilities.IsEmpty(connection.DnsSuffix.Trim()) && !IsConnectionExcluded(connection))
                 {
                     result = true;
                     break;
@@ -165,9 +165,9 @@ namespace Melreren.AlvaDex
             bool result = false;
             try { description = connection.AdapterDescription.Trim(); }
             catch (Exception) { }
-            foreach (CustomSetting ex in exclusionList)
+            foreach (CustomSetting exclusion in exclusionList)
             {
-                if (description.Contains(ex.Description))
+                if (description.Contains(exclusion.Description))
                 {
                     result = true;
                     break;
@@ -194,12 +194,12 @@ namespace Melreren.AlvaDex
             String ssid = null;
             try
             {
-                foreach (WlanClient.WlanInterface wlanIface in getWifiInterfaces().Where(i => interfaceDescription == null || i.InterfaceDescription == interfaceDescription))
+                foreach (WlanClient.WlanInterface wlanIface in GetWifiInterfaces().Where(i => interfaceDescription == null || i.InterfaceDescription == interfaceDescription))
                 {
-                    var wlaniface = wlanIface.GetAvailableNetworkList(0);
-                    if (wlaniface != null)
+                    var networks = wlanIface.GetAvailableNetworkList(0);
+                    if (networks != null)
                     {
-                        foreach (NativeWifi.Wlan.WlanAvailableNetwork network in wlaniface)
+                        foreach (NativeWifi.Wlan.WlanAvailableNetwork network in networks)
                         {
                             try
                             {
@@ -222,7 +222,7 @@ namespace Melreren.AlvaDex
             return ssid;
         }
 
-        static IEnumerable<WlanClient.WlanInterface> getWifiInterfaces()
+        static IEnumerable<WlanClient.WlanInterface> GetWifiInterfaces()
         {
             IEnumerable<WlanClient.WlanInterface> result = null;
             if (!WifiBroken) { result = Configuration.WifiClient.Interfaces; };
