@@ -33,7 +33,7 @@ namespace AlvaDex.Tests
         public void BadEntriesGiveTheirErrorMessage(string range, string message)
         {
             string error;
-            Assert.Null(NetworkIPAddress.FromStringRepresenation(range, out error));
+            Assert.Null(NetworkIPAddress.FromStringRepresentation(range, out error));
             Assert.Equal(message, error);
         }
 

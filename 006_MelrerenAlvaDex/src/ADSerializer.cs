@@ -51,8 +51,8 @@ namespace Melreren.AlvaDex
 
             
             string pathAdmlCommon = newPath + "\\" + cultureString;
-            admxFullpath = newPath + "\\" + "Melreren_Root.admx";
-            fullPathAdmlCommon = pathAdmlCommon + "\\" + "Melreren_Root.adml";
+            admxFullpath = newPath + "\\" + Constants.BaseADMXFileName + ".admx";
+            fullPathAdmlCommon = pathAdmlCommon + "\\" + Constants.BaseADMXFileName + ".adml";
 
             string admxFileNameOnly = Path.GetFileName(admxFilename);
 
@@ -122,8 +122,7 @@ namespace Melreren.AlvaDex
 
             // The "0" prefix and the carriage returns form the success text, and callers may
             // depend on that exact format.
-            string result = "0" + "Four files created: \r" + admxFilename + "\r" + admlFileNameOnlyMachine + "\r" + admxFullpath + "\r" + fullPathAdmlCommon + "\r.";
-            return result;
+            return "0" + "Four files created: \r" + admxFilename + "\r" + admlFileNameOnlyMachine + "\r" + admxFullpath + "\r" + fullPathAdmlCommon + "\r.";
         }
 
         #endregion
@@ -134,30 +133,30 @@ namespace Melreren.AlvaDex
         private void ParseInfoTree(PsMetadata info, string keyPath, string admxParentCategoryName)
         {
 
-            string adsiCategoryName;
+            string admxCategoryName;
             string admxPolicyName;
 
             if (Utilities.IsEmpty(admxParentCategoryName))
             {
                  // Only the root call takes this branch. It reuses the base file's category name,
                  // although ParseInfoTree is called with a non-empty parent here.
-                 adsiCategoryName = "MelrerenCompany";
+                 admxCategoryName = "MelrerenCompany";
                  admxParentCategoryName = "melreren:MelrerenCompany";
             }
             else
             {
                  // Every node gets a new random category name, so names change on every export and
                  // never collide.
-                 adsiCategoryName = "CAT_" + ConfigXMLDocument.GetGuidString();
+                 admxCategoryName = "CAT_" + ConfigXMLDocument.GetGuidString();
             }
 
             this.admxDocumentObject.AddADMXCategory(
-                adsiCategoryName,
+                admxCategoryName,
                 admxParentCategoryName,
                 info.Name);
 
             this.admlDocumentObject.AddADMXCategoryStrings(
-                adsiCategoryName,
+                admxCategoryName,
                 info.Name,
                 keyPath,
                 info.HelpString);
@@ -170,7 +169,7 @@ namespace Melreren.AlvaDex
                 admxPolicyName = "POL_" + ConfigXMLDocument.GetGuidString();
                 this.admxDocumentObject.AddPolicyNode(
                     admxPolicyName,
-                    adsiCategoryName,
+                    admxCategoryName,
                     nvPairHelpPair.Key,
                     nvPairHelpPair.Value.Item1,
                     keyPath);
@@ -179,7 +178,7 @@ namespace Melreren.AlvaDex
                     nvPairHelpPair.Key,
                     nvPairHelpPair.Value.Item1,
                     keyPath,
-                    adsiCategoryName,
+                    admxCategoryName,
                     nvPairHelpPair.Value.Item2);
             }
 
@@ -187,7 +186,7 @@ namespace Melreren.AlvaDex
             {
                 // Child registry keys nest under the parent key, and child categories under the
                 // parent category. The recursion depth follows the depth of the tree.
-                ParseInfoTree(child.Value, keyPath + "\\" + child.Key, adsiCategoryName);
+                ParseInfoTree(child.Value, keyPath + "\\" + child.Key, admxCategoryName);
             }
         }
 

@@ -46,15 +46,13 @@ namespace Melreren.AlvaDex
         }
         #endregion
 
-        #region "Suport functions"
+        #region "Support functions"
 
         static public string GetGuidString()
         {
             // Upper-cased so generated ids look alike, e.g.
             // "3F2504E0-4F89-11D3-9A0C-0305E82C3301".
-            string result = Guid.NewGuid().ToString().ToUpper();
-
-            return result;
+            return Guid.NewGuid().ToString().ToUpper();
         }
         /// <summary>
         /// Derives every id form from one base name. For name "ABC": PolicyName "POL_ABC",

@@ -7,7 +7,7 @@ namespace Melreren.AlvaDex
     /// <summary>
     /// Query type that checks and evaluates the metadata of one query.
     /// </summary>
-    internal interface IPSQUeryType
+    internal interface IPSQueryType
     {
         string Name { get; set; }
 
@@ -31,14 +31,14 @@ namespace Melreren.AlvaDex
 
     internal interface IPSQuery
     {
-        IPSQUeryType QueryType { get; set; }
+        IPSQueryType QueryType { get; set; }
         PsMetadata Metadata { get; set; }
         bool Evaluate(INetworkStatus status);
 
     }
 
     /// <summary>
-    /// Network status handed to IPSQUeryType and IPSQuery.
+    /// Network status handed to IPSQueryType and IPSQuery.
     /// </summary>
     internal interface INetworkStatus
     {

@@ -182,7 +182,7 @@ namespace Melreren.AlvaDex
         /// <returns></returns>
         public bool ShowInformationMessage(string asInputByUser)
         {
-            if (!shouldBeMasked() &&
+            if (!ShouldBeMasked() &&
                 Address[Address.Length -1] == 0x00)
             {
                 Utilities.ShowInformationMessage(NetworkIPAddress.TrailingZeroWarning);
@@ -191,7 +191,7 @@ namespace Melreren.AlvaDex
             return false;
         }
 
-        Tuple<string, string> getRangeAsStrings()
+        Tuple<string, string> GetRangeAsStrings()
         {
             string startOfRange = this.ToString();
             // ToString appends "/n" for a range, so everything from the slash on is cut to leave
@@ -203,7 +203,7 @@ namespace Melreren.AlvaDex
             return new Tuple<string, string>(startOfRange, endOfRange);
         }
 
-        private bool shouldBeMasked()
+        private bool ShouldBeMasked()
         {
             // Compares against the full length of the family, so any mask shorter than 32 or 128
             // bits marks a range.
@@ -231,10 +231,10 @@ namespace Melreren.AlvaDex
         /// <summary>
         /// Create a new address range object from a string representation, e.g. "66.33.2.0/24"
         /// </summary>
-        /// <param name="stringRepresentation">FromStringRepresenation</param>
+        /// <param name="stringRepresentation">FromStringRepresentation</param>
         /// <param name="errorMessage">null if parsed OK, errorMessage if fails.</param>
         /// <returns>null if fails.</returns>
-        public static NetworkIPAddress FromStringRepresenation(string stringRepresentation, out string errorMessage)
+        public static NetworkIPAddress FromStringRepresentation(string stringRepresentation, out string errorMessage)
         {
             if (stringRepresentation == null)
                 stringRepresentation = "";
@@ -372,15 +372,13 @@ namespace Melreren.AlvaDex
 
             NetworkIPAddress toReturn = new NetworkIPAddress() { Address = bytes, MaskLength = maskLength };
             toReturn.MaskTo(maskLength);
-            toReturn.Address = bytes;
-            toReturn.MaskLength = maskLength;
             return toReturn;
         }
 
         /// <summary>
         /// Splits the string representation passed in around the first slash (if there is one) and returns the first part,
         /// the number following the slash as an integer (or -1 if no slash was found), and an error message (or null).
-        /// <remarks>A routine used by <see cref="FromStringRepresenation"/>. 
+        /// <remarks>A routine used by <see cref="FromStringRepresentation"/>. 
         /// The string representation is trimmed before being split.</remarks>
         /// </summary>
         /// <param name="stringRepresentation"></param>
@@ -414,23 +412,23 @@ namespace Melreren.AlvaDex
         /// </summary>
         public bool Equals(NetworkIPAddress otherAddress)
         {
-            bool notEqual = false;
+            bool equal = false;
             if (otherAddress != null)
             {
                 if (otherAddress.AddressLength == this.AddressLength)
                 {
-                    notEqual = true;
+                    equal = true;
                     for (int i = 0; i < this.Address.Length; i++)
                     {
                         if (this.Address[i] != otherAddress.Address[i])
                         {
-                            notEqual = false;
+                            equal = false;
                             break;
                         }
                     }
                 }
             }
-            return notEqual;
+            return equal;
         }
 
         static string v4formatError = Environment.NewLine + Environment.NewLine +
@@ -474,7 +472,7 @@ namespace Melreren.AlvaDex
         public static string ToCanonicalForm(string stringRepresentation, out string errorMessage)
         {
             string toReturn;
-            NetworkIPAddress parsed = FromStringRepresenation(stringRepresentation, out errorMessage);
+            NetworkIPAddress parsed = FromStringRepresentation(stringRepresentation, out errorMessage);
             // On a parse error the input comes back unchanged, so callers must check errorMessage
             // to tell success from failure.
             if (errorMessage != null)
@@ -498,7 +496,7 @@ namespace Melreren.AlvaDex
         public static string ValidateString(string stringRepresentation)
         {
             string errorMessage;
-            FromStringRepresenation(stringRepresentation, out errorMessage);
+            FromStringRepresentation(stringRepresentation, out errorMessage);
             return errorMessage;
         }
     }

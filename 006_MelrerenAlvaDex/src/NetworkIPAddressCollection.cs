@@ -40,7 +40,7 @@ namespace Melreren.AlvaDex
                 for (int i = 0; i < components.Length; i++)
                 {
                     string componentError;
-                    NetworkIPAddress address = NetworkIPAddress.FromStringRepresenation(components[i], out componentError);
+                    NetworkIPAddress address = NetworkIPAddress.FromStringRepresentation(components[i], out componentError);
                     if (!Utilities.IsEmpty(componentError))
                     {
                         ErrorMessage = componentError;

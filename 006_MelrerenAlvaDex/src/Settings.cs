@@ -43,10 +43,10 @@ namespace Melreren.AlvaDex
             rows = new List<Tuple<int, string, string>>();
         }
 
-        public void AddDictionary(IDictionary<string, string> dict, Collection dictionary)
+        public void AddDictionary(IDictionary<string, string> dict, Collection collection)
         {
             foreach (KeyValuePair<string, string> pair in dict)
-                rows.Add(new Tuple<int, string, string>((int)dictionary, pair.Key, pair.Value));
+                rows.Add(new Tuple<int, string, string>((int)collection, pair.Key, pair.Value));
         }
 
         public IDictionary<string, string> GetDictionary(Collection role)

@@ -18,11 +18,11 @@ namespace Melreren.AlvaDex
             // LocalSettings has no entries below.
             if (key == null)
                 key = "";
-            string suffix = Settings.registryKeys[collection];
-            string defaultVal = string.Format(defaultHelpText, suffix, key);
+            string helpKey = Settings.registryKeys[collection];
+            string defaultVal = string.Format(defaultHelpText, helpKey, key);
             if (!Utilities.IsEmpty(key))
-                suffix += "|" + key;
-            return Utilities.GetStringOrDefault(helpStrings, suffix, defaultVal);
+                helpKey += "|" + key;
+            return Utilities.GetStringOrDefault(helpStrings, helpKey, defaultVal);
         }
 
         /// <summary>
