@@ -91,10 +91,10 @@ namespace Melreren.AlvaDexClient
                 }
                 else
                 {
-                    var wsi = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.WiFiSettings);
+                    var wifiSettings = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.WiFiSettings);
                     // Indexing the dictionary directly throws if the key is absent, which aborts
                     // the whole read and makes this method return false.
-                    string sWifiOption = wsi["WifiOption"];
+                    string sWifiOption = wifiSettings["WifiOption"];
                     int iWifiOption;
                     // The stored option is taken only when it is a number that names a defined
                     // WifiOptions member; "abc" or an undefined value keeps the
@@ -104,22 +104,22 @@ namespace Melreren.AlvaDexClient
                     {
                         onlyConfig.WiFiInfo.WifiOption = (WifiOptions) iWifiOption;
                     }
-                    onlyConfig.WiFiInfo.Ssid = wsi["ManagedSsid"];
-                    var localSettings = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.ApplicationSettings);
+                    onlyConfig.WiFiInfo.Ssid = wifiSettings["ManagedSsid"];
+                    var applicationSettings = settings.GetDictionary(Melreren.AlvaDex.Settings.Collection.ApplicationSettings);
                     string ethernetExclusions =
-                        Utilities.GetStringOrDefault(localSettings, "EthernetExclusionsByDescription", null);
+                        Utilities.GetStringOrDefault(applicationSettings, "EthernetExclusionsByDescription", null);
                     EthernetExclusionsByDescription = CustomSetting.ListFromString(ethernetExclusions);
                     // Flags are stored as the strings "1" and "0"; any other value, or a missing
                     // key, reads as false. CreateSettingsCollection writes them back in the same
                     // form.
-                    ShowBalloonNotifications = (Utilities.GetStringOrDefault(localSettings, "ShowBalloonNotifications", "0") == "1");
-                    EnableShowDesigner = (Utilities.GetStringOrDefault(localSettings, "EnableShowDesigner", "0") == "1");
+                    ShowBalloonNotifications = (Utilities.GetStringOrDefault(applicationSettings, "ShowBalloonNotifications", "0") == "1");
+                    EnableShowDesigner = (Utilities.GetStringOrDefault(applicationSettings, "EnableShowDesigner", "0") == "1");
                     PreloadLastUserSettings =
-                        (Utilities.GetStringOrDefault(localSettings, "PreloadLastUserSettings", "0") == "1");
-                    CorporateExplanationText = Utilities.GetStringOrDefault(localSettings, "CorporateExplanationText", "");
-                    UserExplanationText = Utilities.GetStringOrDefault(localSettings, "UserExplanationText", "");
-                    CorporateLogoImageName = Utilities.GetStringOrDefault(localSettings, "CorporateLogoImageName", "");
-                    UserLogoImageName = Utilities.GetStringOrDefault(localSettings, "UserLogoImageName", "");
+                        (Utilities.GetStringOrDefault(applicationSettings, "PreloadLastUserSettings", "0") == "1");
+                    CorporateExplanationText = Utilities.GetStringOrDefault(applicationSettings, "CorporateExplanationText", "");
+                    UserExplanationText = Utilities.GetStringOrDefault(applicationSettings, "UserExplanationText", "");
+                    CorporateLogoImageName = Utilities.GetStringOrDefault(applicationSettings, "CorporateLogoImageName", "");
+                    UserLogoImageName = Utilities.GetStringOrDefault(applicationSettings, "UserLogoImageName", "");
                 }
                 // Private settings are fetched even when the shared settings came back null, so
                 // the last export path is still restored in that case.
@@ -178,14 +178,14 @@ namespace Melreren.AlvaDexClient
                 {
                 }
                 _service = null;
-                // A null result here is normal when the service has not started yet; setUp treats
+                // A null result here is normal when the service has not started yet; SetUp treats
                 // null the same as a refused login.
                 Utilities.LogError("Client unable to contact the service. It could simply be that service not yet started.}", ex.ToString());
             }
             return result;
         }
 
-        private bool LogoutUserFroBackend()
+        private bool LogoutUserFromBackend()
         {
             bool result = false;
             try
@@ -200,26 +200,26 @@ namespace Melreren.AlvaDexClient
             return result;
         }
 
-        private void setUp()
+        private void SetUp()
         {
             // The Windows identity must be read first, because the login call sends UserInfo and
             // every later service call passes it as well.
-            getUserDetailsFromWindows();
+            GetUserDetailsFromWindows();
             var result = LoginUserToBackEnd();
             loggedInToService = result != null && result.Successful;
         }
 
         private bool loggedInToService = false;
-        private void getUserDetailsFromWindows()
+        private void GetUserDetailsFromWindows()
         {
             WindowsIdentity id = WindowsIdentity.GetCurrent();
             string name = id.Name;
             // The SID string identifies the user to the service; the name can change but the SID
             // stays the same.
             string userSid = id.User.ToString();
-            string aDataFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string appDataFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string userHomePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            UserInfo = new UserInfo(name, userSid, aDataFolderPath, userHomePath);
+            UserInfo = new UserInfo(name, userSid, appDataFolderPath, userHomePath);
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace Melreren.AlvaDexClient
         internal static void CreateOnlyConfig()
         {
             onlyConfig = new ClientConfig();
-            onlyConfig.setUp();
+            onlyConfig.SetUp();
         }
 
         internal static Melreren.AlvaDex.ProfileSummaryInfo EvaluateProfile()
@@ -530,7 +530,6 @@ namespace Melreren.AlvaDexClient
                     {
                         var pvm = new Melreren.WPF.Controls.ProfileTreeControl.ProfileViewModel(profileInfo, DesignMode,
                             profileInfo.ID == OnlyConfig.CurrentProfileGuid);
-                        bool isActiveProfile = (profileInfo.ID == onlyConfig.CurrentProfileGuid);
                         // Profiles are split by IsUserProfile. The third argument marks the
                         // profile that matches CurrentProfileGuid, which callers must set before
                         // this runs.
@@ -576,15 +575,15 @@ namespace Melreren.AlvaDexClient
                     }
 
                     string userName = Constants.LiteMode ? "Profiles" : "User Profiles";
-                    string exText = Constants.LiteMode ?
-                        "Profiles allow you to associate a particular network connection with a set of actions." : onlyConfig.UserExplanationText;
+                    string explanationText = Constants.LiteMode ?
+                        Constants.LiteModeExplanationText : onlyConfig.UserExplanationText;
                     string imageName = Constants.LiteMode ? "" : onlyConfig.UserLogoImageName;
 
                     root.Add(
                         onlyConfig.UserRoot = new ProfilesCollectionViewModel(userName , onlyConfig.UserProfileViewModels,
                                                                              false,
                                                                              DesignMode, Constants.LiteMode,
-                                                                             exText,
+                                                                             explanationText,
                                                                              imageName));
                     // TreeBindingObject is set only when the tree was built without an exception;
                     // otherwise it keeps the previous view.
@@ -650,14 +649,14 @@ namespace Melreren.AlvaDexClient
 
         internal static void LogOutFromService()
         {
-            onlyConfig.LogoutUserFroBackend();
+            onlyConfig.LogoutUserFromBackend();
         }
 
 
         /// <summary>
         /// An expired trial (TrialDaysRemaining &lt; 0) blocks saving before any state is changed.
         /// </summary>
-        internal static bool  SaveClientConfig(bool saveToRegistry, bool DetectActiveProfile)
+        internal static bool  SaveClientConfig(bool saveToRegistry, bool detectActiveProfile)
         {
             if (Constants.TrialMode && onlyConfig.TrialDaysRemaining < 0)
             {
@@ -683,21 +682,20 @@ namespace Melreren.AlvaDexClient
                     onlyConfig.UserLogoImageName = onlyConfig.UserRoot.LogoImageName;
                 }
                 
-                ObservableCollection<ProfileViewModel> allProfiles = new ObservableCollection<Melreren.WPF.Controls.ProfileTreeControl.ProfileViewModel>();
                 try
                 {
                     AddProfilesToCollection(sendCollection, OnlyConfig.CorporateProfileViewModels);
                     // Design mode sends only corporate profiles; other modes send both lists,
                     // corporate first, and each list is numbered from 0.
                     if (!DesignMode) AddProfilesToCollection(sendCollection, OnlyConfig.UserProfileViewModels);
-                    rv = OnlyConfig.service.SaveProfiles(sendCollection, DesignMode, saveToRegistry, DetectActiveProfile, onlyConfig.UserInfo);
+                    rv = OnlyConfig.service.SaveProfiles(sendCollection, DesignMode, saveToRegistry, detectActiveProfile, onlyConfig.UserInfo);
                     // Settings are sent only after the profiles saved, and only in design or lite
                     // mode. Their result replaces rv, so a failed settings save makes the whole
                     // call return false.
                     if (DesignMode || Constants.LiteMode)
                     {
                         //then we need to send over the designer default settings
-                        if (rv == true)
+                        if (rv)
                         {
                             Settings settings = onlyConfig.CreateSettingsCollection();
                             // A nested lock on the same object by the same thread is allowed by
@@ -813,31 +811,31 @@ namespace Melreren.AlvaDexClient
 
         private Settings CreateSettingsCollection()
         {
-            Dictionary<string, string> q = new Dictionary<string, string>();
+            Dictionary<string, string> values = new Dictionary<string, string>();
             Settings result = new Settings();
             // Lite mode omits the WiFi collection and the corporate keys entirely, so the service
             // receives only the default-settings collection.
             if (!Constants.LiteMode)
             {
-                q["WifiOption"] = ((int)(WiFiInfo.WifiOption)).ToString();
-                q["ManagedSsid"] = WiFiInfo.Ssid;
-                result.AddDictionary(q, Settings.Collection.WiFiSettings);
+                values["WifiOption"] = ((int)WiFiInfo.WifiOption).ToString();
+                values["ManagedSsid"] = WiFiInfo.Ssid;
+                result.AddDictionary(values, Settings.Collection.WiFiSettings);
             }
-            q = new Dictionary<string, string>();
-            q["EthernetExclusionsByDescription"] = CustomSetting.ListToString(EthernetExclusionsByDescription);
-            q["ShowBalloonNotifications"] = ShowBalloonNotifications ? "1" : "0";
-            q["EnableShowDesigner"] = EnableShowDesigner ? "1" : "0";
-            q["PreloadLastUserSettings"] = PreloadLastUserSettings ? "1" : "0";
+            values = new Dictionary<string, string>();
+            values["EthernetExclusionsByDescription"] = CustomSetting.ListToString(EthernetExclusionsByDescription);
+            values["ShowBalloonNotifications"] = ShowBalloonNotifications ? "1" : "0";
+            values["EnableShowDesigner"] = EnableShowDesigner ? "1" : "0";
+            values["PreloadLastUserSettings"] = PreloadLastUserSettings ? "1" : "0";
             // These values are read from the tree roots, not the fields, so UserRoot must exist;
             // CorporateRoot must exist too unless in lite mode.
-            q["UserExplanationText"] = UserRoot.ExplanationText;
+            values["UserExplanationText"] = UserRoot.ExplanationText;
             if (!Constants.LiteMode)
             {
-                q["CorporateExplanationText"] = CorporateRoot.ExplanationText;
-                q["CorporateLogoImageName"] = CorporateRoot.LogoImageName;
+                values["CorporateExplanationText"] = CorporateRoot.ExplanationText;
+                values["CorporateLogoImageName"] = CorporateRoot.LogoImageName;
             }
-            q["UserLogoImageName"] = UserRoot.LogoImageName;
-            result.AddDictionary(q, Settings.Collection.ApplicationSettings);
+            values["UserLogoImageName"] = UserRoot.LogoImageName;
+            result.AddDictionary(values, Settings.Collection.ApplicationSettings);
             
             return result;
         }

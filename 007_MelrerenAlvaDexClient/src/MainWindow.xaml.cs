@@ -17,8 +17,6 @@ namespace Melreren.AlvaDexClient
     /// </summary>
     public partial class MainWindow : Window
     {
-        private const string NewProfileName = "< New >";
-
         private ProfileViewModel selectedProfile;
         private TreeNodeViewModel selectedNode;
 
@@ -166,7 +164,7 @@ namespace Melreren.AlvaDexClient
         private void AddProfile()
         {
             ObservableCollection<ProfileViewModel> profiles = ClientConfig.GetActiveViewModelList();
-            var info = new ProfileInfo { ProfileName = NewProfileName, IsUserProfile = !ClientConfig.DesignMode };
+            var info = new ProfileInfo { ProfileName = Profile.NewProfileName, IsUserProfile = !ClientConfig.DesignMode };
             var pvm = new ProfileViewModel(info, ClientConfig.DesignMode);
             ProfileViewModel defaultProfile = profiles.FirstOrDefault(p => p.IsDefaultProfile);
             profiles.Insert(defaultProfile == null ? profiles.Count : profiles.IndexOf(defaultProfile), pvm);
