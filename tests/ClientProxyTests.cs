@@ -10,8 +10,9 @@ using static AlvaDex.Tests.TestEnvironment;
 namespace AlvaDex.Tests
 {
     /// <summary>
-    /// The front end's proxy, as 007 builds it into bin/client, talking to the real service through
-    /// the client endpoint of the front end's App.config (merged into the tests' config).
+    /// The front end's proxy, as Melreren.AlvaDexClient builds it into bin/client, talking to the
+    /// real service through the client endpoint of the front end's App.config (merged into the
+    /// tests' config).
     /// </summary>
     public class ClientProxyTests
     {
